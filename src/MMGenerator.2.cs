@@ -438,15 +438,16 @@ namespace ZennoLors.MeshMaterializer
 
                                 if (processedVertices[vertexIndex] == 0)
                                 {
-                                    float displaceValue = _displaceValues[vertexIndex];
+                                    // Normalised by the strongest value, as GenerateFlat does, so 1 is the
+                                    // strongest displace whatever the strength.
+                                    float displaceValue = _displaceValues[vertexIndex] / strongestDisplace;
 
                                     // Channel 0 scales RGB by the displace value. Any other
                                     // channel scales only alpha.
                                     if ((int)mmMeshDisplace.saveChannel == 0)
                                     {
-                                        // Displace multiplies the colour already computed. It can
-                                        // only darken a vertex or lower its alpha when the value
-                                        // is below 1.
+                                        // Displace multiplies the colour already computed, so it
+                                        // can only darken a vertex or lower its alpha.
                                         _colors[vertexIndex] *= new Color(displaceValue, displaceValue, displaceValue, 1);
                                     }
                                     else

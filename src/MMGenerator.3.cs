@@ -96,7 +96,7 @@ namespace ZennoLors.MeshMaterializer
 
 					for (int tr = 0; tr < triangles.Length; tr += 3)
 					{
-						if (mmIndirectLighting.samplingType == MMData_IndirectLighting.SAMPLING.Flat)
+						if (mmIndirectLighting.samplingType == MMData_IndirectLighting.SAMPLING_TYPE.Smooth)
 						{
 							lightUpdated.Add(indirectLight[triangles[tr + 0]]);
 							lightUpdated.Add(indirectLight[triangles[tr + 1]]);
@@ -104,8 +104,8 @@ namespace ZennoLors.MeshMaterializer
 						}
 						else
 						{
-							// Any sampling other than Flat gives all three corners the triangle
-							// mean. Example: corner values 0.3, 0.6 and 0.9 all become 0.6.
+							// Flat sampling gives all three corners the triangle mean. Example:
+							// corner values 0.3, 0.6 and 0.9 all become 0.6.
 							Color lightAvg = indirectLight[triangles[tr + 0]] + indirectLight[triangles[tr + 1]] + indirectLight[triangles[tr + 2]];
 							lightAvg /= 3f;
 
@@ -554,7 +554,7 @@ namespace ZennoLors.MeshMaterializer
 						//------------------------------------------
 						//START: INDIRECT -> SAMPLE
 						//------------------------------------------
-						GetSampledColor((int)mmAmbientOcclusion.samplingType, indirectLight[idx1], indirectLight[idx2], indirectLight[idx3], out shaderColorIndirect[0], out shaderColorIndirect[1], out shaderColorIndirect[2]);
+						GetSampledColor((int)mmIndirectLighting.samplingType, indirectLight[idx1], indirectLight[idx2], indirectLight[idx3], out shaderColorIndirect[0], out shaderColorIndirect[1], out shaderColorIndirect[2]);
 						//------------------------------------------
 						//END: INDIRECT -> SAMPLE
 						//------------------------------------------

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace ZennoLors.MeshMaterializer
 {
@@ -183,7 +182,7 @@ namespace ZennoLors.MeshMaterializer
 			
 			bool saveVColor = true;
 			
-			if( mmOptimize.isEnabled && !mmOptimize.saveUV )
+			if( mmOptimize.isEnabled && !mmOptimize.saveColor )
 			{
 				saveVColor = false;
 			}
@@ -213,7 +212,7 @@ namespace ZennoLors.MeshMaterializer
 					callback = null;
 					
 					int numberOfChunks = mmTerrainToMesh.chunkCountHorizontal * mmTerrainToMesh.chunkCountVertical;
-					tempCallback( "Generating Indirect Lighting [chunk " + _meshIndex + " of " + numberOfChunks + "] ", _meshIndex / (float)(numberOfChunks) );
+					if( tempCallback != null ) tempCallback( "Generating Indirect Lighting [chunk " + _meshIndex + " of " + numberOfChunks + "] ", _meshIndex / (float)(numberOfChunks) );
 					
 					ilColor = GenerateIndirectLighting( _orgMesh.vertices, _orgMesh.normals, terrain.transform, mmIndirectLighting );
 					
@@ -250,7 +249,7 @@ namespace ZennoLors.MeshMaterializer
 						}
 						
 						
-						if( mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.CHANNEL.RGB_A_Channel )
+						if( mmAmbientOcclusion.saveChannel == MMData_AmbientOcclusion.SAVE_CHANNEL.RGB )
 						{
 							if( aoDirtTextureCanBeBaked )
 							{

@@ -259,7 +259,7 @@ namespace ZennoLors.MeshMaterializer
 				for (int i = 0; i < _vertices.Length; i++) { blackColors[i] = Color.white; }
 				return blackColors;
 			}
-			else if (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.Ambient || (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.CubeMap && _indirectLighting.cubeMap == null))
+			else if (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.SolidColor || (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.CubeMap && _indirectLighting.cubeMap == null))
 			{
 				//	return vertex color
 				Color[] vertexColor = new Color[_vertices.Length];

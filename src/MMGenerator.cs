@@ -6,6 +6,157 @@ namespace ZennoLors.MeshMaterializer
 {
 	public static partial class MMGenerator
 	{
+		//DATA
+		#region DATA
+		// The state of the conversion that is running. The public entry points set it, the checks
+		// and the generators read it, and Cleanup drops it again.
+		private static Renderer renderer;
+		private static Mesh origMesh;
+		private static Terrain terrain;
+
+		private static List<CONVERTION_INFO> buildInfo;
+		private static List<string> buildInfoFull;
+
+		private static ProgressFunction callback;
+
+		//settings
+		private static MMData_SurfaceInfo mmSurfaceInfo;
+		private static MMData_MeshTextureAndColor mmMeshMainTexture;
+		private static MMData_Lightmap mmLightmap;
+		private static MMData_IndirectLighting mmIndirectLighting;
+		private static MMData_AmbientOcclusion mmAmbientOcclusion;
+		private static MMData_MeshDisplace mmMeshDisplace;
+		private static MMData_Optimize mmOptimize;
+		private static MMData_TerrainToMesh mmTerrainToMesh;
+		private static MMData_TerrainTexture mmTerrainTexture;
+
+		//per submesh
+		private static PerSubMeshData[] perSubMeshData;
+		private static Color[] tintColors;
+
+		//textures
+		private static Texture2D[] mainTextures;
+		private static Vector2[] mainTextures_Scale;
+		private static Vector2[] mainTextures_Offset;
+		private static int[] mainTexturesIDs;
+
+		private static Texture2D[] secondTextures;
+		private static Vector2[] secondTextures_Scale;
+		private static Vector2[] secondTextures_Offset;
+		private static int[] secondTexturesIDs;
+
+		private static Texture2D[] displaceTextures;
+		private static Vector2[] displaceTextures_Scale;
+		private static Vector2[] displaceTextures_Offset;
+		private static int[] displaceTexturesIDs;
+
+		//lightmap
+		private static Texture2D lightMapTexture;
+		private static Vector4 lightMapTextureOffset;
+
+		//indirect lighting
+		private static Cubemap indirectLightingMipmapCube;
+
+		//ambient occlusion
+		private static bool aoDirtTextureCanBeBaked;
+		private static Texture2D terrainAmbientOcclussionTexture;
+
+		//terrain
+		private static Texture2D[] splatmaps;
+		private static Vector2[] splatmapSize;
+		private static Vector2[] splatmapOffset;
+
+		//render
+		private static GameObject occlusionGO;
+
+		private static readonly Vector2 halfVector = new Vector2(0.5f, 0.5f);
+		// A flattened mesh gets one vertex per triangle index and may not pass 65,000 vertices.
+		private const int maxVertexCount = 65000;
+		#endregion
+
+
+
+		//PUBLIC
+		#region PUBLIC
+		public static Mesh GenerateMesh(Renderer _renderer, MMData_SurfaceInfo _surfaceInfo, MMData_MeshTextureAndColor _meshTextureAndColor, MMData_Lightmap _lightmap, MMData_IndirectLighting _indirectLighting, MMData_AmbientOcclusion _ambientOcclusion, MMData_MeshDisplace _meshDisplace, MMData_Optimize _optimize, ProgressFunction _callback, out CONVERTION_INFO[] _convertionInfo, out string[] _convertionInfoFull)
+		{
+			renderer = _renderer;
+			callback = _callback;
+
+			// The checks switch options off and a mip-mapped cube map replaces its setting, so
+			// they work on copies and the caller's settings stay as they were.
+			mmSurfaceInfo = new MMData_SurfaceInfo(_surfaceInfo);
+			mmMeshMainTexture = new MMData_MeshTextureAndColor(_meshTextureAndColor);
+			mmLightmap = new MMData_Lightmap(_lightmap);
+			mmIndirectLighting = new MMData_IndirectLighting(_indirectLighting);
+			mmAmbientOcclusion = new MMData_AmbientOcclusion(_ambientOcclusion);
+			mmMeshDisplace = new MMData_MeshDisplace(_meshDisplace);
+			mmOptimize = new MMData_Optimize(_optimize);
+
+			Mesh mesh = null;
+			if(CheckForMeshErrors() == CONVERTION_INFO.Ok)
+			{
+				if(mmSurfaceInfo.surfaceType == MMData_SurfaceInfo.SURFACE_TYPE.Flat)
+					mesh = GenerateFlat(ref origMesh);
+				else
+					mesh = GenerateOriginal(ref origMesh);
+			}
+
+			_convertionInfo = buildInfo.ToArray();
+			_convertionInfoFull = buildInfoFull.ToArray();
+
+			// The generators clean up after themselves; a stopped conversion is cleaned here.
+			if(mesh == null) Cleanup();
+
+			return mesh;
+		}
+
+		public static Mesh[] GenerateTerrain(Terrain _terrain, MMData_TerrainToMesh _terrainToMesh, MMData_SurfaceInfo _surfaceInfo, MMData_TerrainTexture _terrainTexture, MMData_Lightmap _lightmap, MMData_IndirectLighting _indirectLighting, MMData_AmbientOcclusion _ambientOcclusion, MMData_Optimize _optimize, ProgressFunction _callback, out CONVERTION_INFO[] _convertionInfo, out string[] _convertionInfoFull)
+		{
+			terrain = _terrain;
+			callback = _callback;
+
+			// Copies, as in GenerateMesh. Missing terrain-to-mesh settings stay null, so that the
+			// check can report TerrainToMesh_Is_Not_Active.
+			mmTerrainToMesh = _terrainToMesh == null ? null : new MMData_TerrainToMesh(_terrainToMesh);
+			mmSurfaceInfo = new MMData_SurfaceInfo(_surfaceInfo);
+			mmTerrainTexture = new MMData_TerrainTexture(_terrainTexture);
+			mmLightmap = new MMData_Lightmap(_lightmap);
+			mmIndirectLighting = new MMData_IndirectLighting(_indirectLighting);
+			mmAmbientOcclusion = new MMData_AmbientOcclusion(_ambientOcclusion);
+			mmOptimize = new MMData_Optimize(_optimize);
+
+			Mesh[] meshes = null;
+			if(CheckForTerrainErrors() == CONVERTION_INFO.Ok)
+			{
+				GenerateTerrainChunkGrid(ref meshes);
+
+				// Same loop order, index and chunk extents as GenerateTerrainChunkGrid, so each
+				// chunk is finished with the values it was built from.
+				for(int hC = 0; hC < mmTerrainToMesh.chunkCountHorizontal; hC++)
+				for(int vC = 0; vC < mmTerrainToMesh.chunkCountVertical; vC++)
+				{
+					float chunkWidth = terrain.terrainData.size.x / mmTerrainToMesh.chunkCountHorizontal;
+					float chunkLength = terrain.terrainData.size.z / mmTerrainToMesh.chunkCountVertical;
+
+					int meshIndex = hC * mmTerrainToMesh.chunkCountVertical + vC;
+
+					GenerateTerrainFinalChunks(ref meshes[meshIndex], meshIndex, chunkWidth, hC * chunkWidth, chunkLength, vC * chunkLength);
+				}
+			}
+
+			_convertionInfo = buildInfo.ToArray();
+			_convertionInfoFull = buildInfoFull.ToArray();
+
+			// The chunk generators do not clean up, so the conversion is cleaned here in every case.
+			Cleanup();
+
+			return meshes;
+		}
+		#endregion
+
+
+
 
 
 			//check for errors - texture null, renderer null, cube map not readable...
@@ -1468,6 +1619,369 @@ namespace ZennoLors.MeshMaterializer
 				if(buildInfoFull.Count == 0) buildInfoFull.Add("("+renderer.name+") successful conversation");
 
 				return CONVERTION_INFO.Ok;
+			}
+
+
+
+
+			//check for errors - terrain null, splatmap not readable, lightmap not readable...
+			private static CONVERTION_INFO CheckForTerrainErrors()
+			{
+				// The terrain counterpart of CheckForMeshErrors. Both lists are rebuilt, problems
+				// that make conversion impossible return at once with their code, and every other
+				// problem switches its option off and is recorded before the method returns Ok.
+				buildInfo = new List<CONVERTION_INFO>();
+				buildInfoFull = new List<string>();
+
+
+
+				//TerrainToMesh check
+				if(mmTerrainToMesh == null)
+				{
+					buildInfo.Add(CONVERTION_INFO.TerrainToMesh_Is_Not_Active);
+					buildInfoFull.Add("TerrainToMesh data is null. Terrain will not be converted.");
+					return CONVERTION_INFO.TerrainToMesh_Is_Not_Active;
+				}
+
+
+				//Terrain check
+				if(terrain == null)
+				{
+					buildInfo.Add(CONVERTION_INFO.Terrain_Is_Not_Valid);
+					buildInfoFull.Add("Terrain is null.");
+					return CONVERTION_INFO.Terrain_Is_Not_Valid;
+				}
+
+				if(terrain.terrainData == null)
+				{
+					buildInfo.Add(CONVERTION_INFO.Terrain_Is_Not_Valid);
+					buildInfoFull.Add("("+terrain.name+") has no terrain data.");
+					return CONVERTION_INFO.Terrain_Is_Not_Valid;
+				}
+
+
+
+
+
+
+			//TERRAIN TEXTURE CHECK
+				if(mmTerrainTexture.isEnabled)
+				{
+					SplatPrototype[] prototypes = terrain.terrainData.splatPrototypes;
+
+					if(prototypes == null || prototypes.Length == 0)
+					{
+						buildInfo.Add(CONVERTION_INFO.Terrain_Has_No_Textures);
+						buildInfoFull.Add("("+terrain.name+") has no textures. Terrain texture will not be baked.");
+
+						mmTerrainTexture.isEnabled = false;
+					}
+					else
+					{
+						// Every prototype is checked, so each bad one is reported. One bad
+						// texture is enough to turn the terrain texture off, because the
+						// alphamap layers blend all of them.
+						for(int i = 0; i < prototypes.Length; i++)
+						{
+							Texture2D texture = prototypes[i] == null ? null : prototypes[i].texture;
+
+							if(texture == null)
+							{
+								buildInfo.Add(CONVERTION_INFO.Terrain_Splatmap_Is_Null);
+								buildInfoFull.Add("("+terrain.name+") splatPrototypes["+i+"] texture is null. Terrain texture will not be baked.");
+
+								mmTerrainTexture.isEnabled = false;
+							}
+							else if(IsTextureReadable(texture) == false)
+							{
+								buildInfo.Add(CONVERTION_INFO.Terrain_Splatmap_Is_Not_Readable);
+								buildInfoFull.Add("("+terrain.name+") splatPrototypes["+i+"] texture ("+texture.name+") is not readable. Terrain texture will not be baked.\nThe texture must have the Read/Write Enabled flag set in the import settings.");
+
+								mmTerrainTexture.isEnabled = false;
+							}
+							else
+							{
+								// As for mesh textures, one pixel is read to catch a texture that
+								// passes IsTextureReadable and still throws.
+								try {	texture.GetPixel(0,0);}
+								catch
+								{
+									buildInfo.Add(CONVERTION_INFO.Terrain_Splatmap_Is_Not_Readable);
+									buildInfoFull.Add("("+terrain.name+") splatPrototypes["+i+"] texture ("+texture.name+") is not readable. Terrain texture will not be baked.");
+
+									mmTerrainTexture.isEnabled = false;
+								}
+							}
+						}
+
+
+						// One entry per prototype, in alphamap layer order.
+						if(mmTerrainTexture.isEnabled)
+						{
+							splatmaps = new Texture2D[prototypes.Length];
+							splatmapSize = new Vector2[prototypes.Length];
+							splatmapOffset = new Vector2[prototypes.Length];
+
+							for(int i = 0; i < prototypes.Length; i++)
+							{
+								splatmaps[i] = prototypes[i].texture;
+								splatmapSize[i] = prototypes[i].tileSize;
+								splatmapOffset[i] = prototypes[i].tileOffset;
+							}
+						}
+					}
+				}
+
+
+
+
+
+
+			//LIGHTMAPPED COLOR CHECK
+				if(mmLightmap.isEnabled)
+				{
+					LightmapData[] lightmaps = LightmapSettings.lightmaps;
+
+					// A terrain that is not lightmapped has index -1, which is outside the array.
+					if(lightmaps == null || terrain.lightmapIndex < 0 || terrain.lightmapIndex >= lightmaps.Length)
+					{
+						buildInfo.Add(CONVERTION_INFO.Terrain_Invalid_Lightmap_Index);
+						buildInfoFull.Add("("+terrain.name+") is not lightmapped. Lightmap will not be baked.");
+
+						mmLightmap.isEnabled = false;
+					}
+					else
+					{
+						Texture2D lightmap = lightmaps[terrain.lightmapIndex] == null ? null : lightmaps[terrain.lightmapIndex].lightmapLight;
+
+						if(lightmap == null)
+						{
+							buildInfo.Add(CONVERTION_INFO.Terrain_Lightmap_Is_Not_Readable);
+							buildInfoFull.Add("("+terrain.name+") lightmap texture is null. Lightmap will not be baked.");
+
+							mmLightmap.isEnabled = false;
+						}
+						else if(IsTextureReadable(lightmap) == false)
+						{
+							buildInfo.Add(CONVERTION_INFO.Terrain_Lightmap_Is_Not_Readable);
+							buildInfoFull.Add("("+terrain.name+") lightmap texture is not readable. Lightmap will not be baked.\nThe texture must have the Read/Write Enabled flag set in the import settings.");
+
+							mmLightmap.isEnabled = false;
+						}
+						else
+						{
+							try	{	lightmap.GetPixel(0, 0);	}
+							catch
+							{
+								buildInfo.Add(CONVERTION_INFO.Terrain_Lightmap_Is_Not_Readable);
+								buildInfoFull.Add("("+terrain.name+") lightmap texture is not readable. Lightmap will not be baked.");
+
+								mmLightmap.isEnabled = false;
+							}
+						}
+
+
+						//assign texture
+						if(mmLightmap.isEnabled)
+						{
+							lightMapTexture = lightmap;
+						}
+					}
+				}
+
+
+
+
+
+
+			//INDIRECT LIGHTING CHECK
+				if(mmIndirectLighting.isEnabled && mmIndirectLighting.solver == MMData_IndirectLighting.SOLVER.CubeMap)
+				{
+					// As for meshes, a cube map that cannot be read downgrades the solver to
+					// SolidColor instead of disabling indirect lighting.
+					if(mmIndirectLighting.cubeMap == null)
+					{
+						buildInfo.Add(CONVERTION_INFO.Invalid_Cubemap);
+						buildInfoFull.Add("IBL cube map is null. IBL will not be baked.");
+
+						mmIndirectLighting.solver = MMData_IndirectLighting.SOLVER.SolidColor;
+					}
+					else if(IsTextureReadable(mmIndirectLighting.cubeMap) == false)
+					{
+						buildInfo.Add(CONVERTION_INFO.Cubemap_Is_Not_Readable);
+						buildInfoFull.Add("IBL cube map ("+mmIndirectLighting.cubeMap.name+") texture is not readable. IBL will not be baked.\nThe texture must have the Read/Write Enabled flag set in the import settings.");
+
+						mmIndirectLighting.solver = MMData_IndirectLighting.SOLVER.SolidColor;
+					}
+					else
+					{
+						//readable check
+						try	{	Color[] colors = mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);	}
+						catch
+						{
+							buildInfo.Add(CONVERTION_INFO.Cubemap_Is_Not_Readable);
+							buildInfoFull.Add("IBL cube map ("+mmIndirectLighting.cubeMap.name+") texture is not readable. IBL will not be baked.");
+
+							mmIndirectLighting.solver = MMData_IndirectLighting.SOLVER.SolidColor;
+						}
+					}
+				}
+
+
+
+
+
+
+			//AMBIENT OCCLUSION CHECK
+				if(mmAmbientOcclusion.isEnabled)
+				{
+					// Starts from the user's option, and each check below can only clear it. A
+					// terrain chunk always has uv, so there is no uv check.
+					aoDirtTextureCanBeBaked = mmAmbientOcclusion.useDirtTexture;
+
+					//texture check
+					if(aoDirtTextureCanBeBaked && mmAmbientOcclusion.dirtTexture == null)
+					{
+						buildInfo.Add(CONVERTION_INFO.Dirt_Texture_Is_Null);
+						buildInfoFull.Add("AO DirtTexture is null. AO DirtTexture will not be baked.");
+
+						aoDirtTextureCanBeBaked = false;
+					}
+					else if(aoDirtTextureCanBeBaked && IsTextureReadable(mmAmbientOcclusion.dirtTexture) == false)
+					{
+						buildInfo.Add(CONVERTION_INFO.Dirt_Texture_Is_Not_Readable);
+						buildInfoFull.Add("AO DirtTexture ("+mmAmbientOcclusion.dirtTexture.name+") is not readable. DirtTexture will not be baked.\nThe texture must have the Read/Write Enabled flag set in the import settings.");
+
+						aoDirtTextureCanBeBaked = false;
+					}
+
+
+					// The occlusion of the whole terrain is computed once here. The chunks then
+					// read it by uv in GenerateTerrainFinalChunks.
+					terrainAmbientOcclussionTexture = GenerateTerrainAmbientOcclusionTexture();
+				}
+
+
+
+
+
+
+				if(buildInfo.Count == 0) buildInfo.Add(CONVERTION_INFO.Ok);
+				if(buildInfoFull.Count == 0) buildInfoFull.Add("("+terrain.name+") successful conversation");
+
+				return CONVERTION_INFO.Ok;
+			}
+
+
+
+			//ambient occlusion texture - one texel per output vertex of the whole terrain
+			private static Texture2D GenerateTerrainAmbientOcclusionTexture()
+			{
+				TerrainData terrainData = terrain.terrainData;
+
+				// Segments per chunk edge, at least 1, as GenerateTerrainChunkGrid counts them.
+				// Neighbouring chunks share their edge vertices, so the whole terrain has
+				// chunkCount * segments + 1 vertices each way. Example: 2 chunks of 9 vertices
+				// give 17.
+				int segmentsHorizontal = Mathf.Max(1, mmTerrainToMesh.vertexCountHorizontal - 1);
+				int segmentsVertical = Mathf.Max(1, mmTerrainToMesh.vertexCountVertical - 1);
+
+				int width = mmTerrainToMesh.chunkCountHorizontal * segmentsHorizontal + 1;
+				int height = mmTerrainToMesh.chunkCountVertical * segmentsVertical + 1;
+
+
+
+				//grid mesh
+				// Texel (i, j) stands for the terrain point at ((i + 0.5) / width, (j + 0.5) /
+				// height) of its size, which is where GetPixelBilinear and GetPixel find it.
+				// Vertex j * width + i is that point, so the AO values come out in GetPixels
+				// order.
+				Vector3[] vertices = new Vector3[width * height];
+				for(int j = 0; j < height; j++)
+				{
+					for(int i = 0; i < width; i++)
+					{
+						// The height is sampled the way GenerateTerrainChunkGrid samples it, so
+						// the grid lies on the same surface as the chunks.
+						Vector3 vertex = new Vector3((i + 0.5f) / width * terrainData.size.x, 0, (j + 0.5f) / height * terrainData.size.z);
+						vertex.y = terrain.SampleHeight(vertex);
+
+						vertices[j * width + i] = vertex;
+					}
+				}
+
+
+				// Same winding as the chunk grid, so the faces point up.
+				int[] triangles = new int[(width - 1) * (height - 1) * 6];
+				int index = -1;
+				for(int j = 0; j < height - 1; j++)
+				{
+					int offset = j * width;
+					int offset2 = offset + width;
+
+					for(int i = 0; i < width - 1; i++)
+					{
+						triangles[++index] = offset + i;
+						triangles[++index] = offset2 + i;
+						triangles[++index] = offset2 + i + 1;
+
+						triangles[++index] = offset + i + 1;
+						triangles[++index] = offset + i;
+						triangles[++index] = offset2 + i + 1;
+					}
+				}
+
+				Mesh aoMesh = new Mesh();
+				aoMesh.vertices = vertices;
+				aoMesh.triangles = triangles;
+				aoMesh.RecalculateBounds();
+				aoMesh.RecalculateNormals();
+
+
+
+				//solver
+				float[] aoValues = null;
+				if(mmAmbientOcclusion.solver == MMData_AmbientOcclusion.SOLVER.OcclusionRender)
+				{
+					aoValues = GenerateMeshAO_OcclusionRender(aoMesh, terrain.transform, mmAmbientOcclusion);
+				}
+				else
+				{
+					aoValues = GenerateMeshAO_RayCast(aoMesh, terrain.transform, mmAmbientOcclusion);
+				}
+
+
+
+				//intensify
+				// The same step as in GenerateMeshAmbientOcclusion. Power, dirt and colours are
+				// applied per chunk vertex in GenerateTerrainFinalChunks.
+				Color[] colors = new Color[width * height];
+				for(int i = 0; i < colors.Length; i++)
+				{
+					float ao = 0;
+
+					if(mmAmbientOcclusion.solver == MMData_AmbientOcclusion.SOLVER.OcclusionRender && SystemInfo.supportsRenderTextures)
+					{
+						ao = 1f - Mathf.Clamp01((1f - aoValues[i]) * mmAmbientOcclusion.intensity);
+					}
+					else
+					{
+						ao = Mathf.Clamp01(1f - ((aoValues[i] * mmAmbientOcclusion.intensity) / mmAmbientOcclusion.rayCount));
+					}
+
+					colors[i] = new Color(ao, ao, ao, 1);
+				}
+
+
+				Texture2D aoTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+				aoTexture.wrapMode = TextureWrapMode.Clamp;
+				aoTexture.SetPixels(colors);
+				aoTexture.Apply();
+
+
+				Object.DestroyImmediate(aoMesh);
+
+				return aoTexture;
 			}
 	}
 }

@@ -41,10 +41,10 @@ namespace ZennoLors.MeshMaterializer.ColorAdjustment
         {
             isEnabled = _right.isEnabled;
             invert = _right.invert;
-            // The copy limits power to -1..1 and strength to at least 0; the flags and offset are
+            // The copy limits offset to -1..1 and strength to at least 0; the flags and power are
             // copied as they are.
-            power = Mathf.Clamp(_right.power, -1, 1f);
-            offset = _right.offset;
+            power = _right.power;
+            offset = Mathf.Clamp(_right.offset, -1f, 1f);
             strength = _right.strength;
             if (strength < 0f) strength = 0f;
         }
