@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine): only what this project calls.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -49,18 +48,15 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-
         Shader() { }
 
         // A shader exists when a .shader file among the program's files declares Shader "name".
         public static Shader Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
-            if (found.TryGetValue(name, out Shader known)) return known;
             var declaration = new Regex("^\\s*Shader\\s+\"" + Regex.Escape(name) + "\"", RegexOptions.Multiline);
             foreach (string file in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.shader", SearchOption.AllDirectories))
-                if (declaration.IsMatch(File.ReadAllText(file))) return found[name] = new Shader { name = name };
+                if (declaration.IsMatch(File.ReadAllText(file))) return new Shader { name = name };
             return null;
         }
     }
