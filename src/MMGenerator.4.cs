@@ -72,7 +72,7 @@ namespace ZennoLors.MeshMaterializer
 						// on the ring.
 						Vector3 vertex = new Vector3( chunkStartOffset_Normal + u * segmentWidth - segmentWidth, 0, chunkStartOffset_Normal_v + v * segmentLength - segmentLength );
 						
-						vertex.y = terrain.SampleHeight( vertex );
+						vertex.y = terrain.SampleHeight( terrain.transform.position + vertex );
 						
 						vertexList.Add( vertex );
 						

@@ -1904,7 +1904,7 @@ namespace ZennoLors.MeshMaterializer
 						// The height is sampled the way GenerateTerrainChunkGrid samples it, so
 						// the grid lies on the same surface as the chunks.
 						Vector3 vertex = new Vector3((i + 0.5f) / width * terrainData.size.x, 0, (j + 0.5f) / height * terrainData.size.z);
-						vertex.y = terrain.SampleHeight(vertex);
+						vertex.y = terrain.SampleHeight(terrain.transform.position + vertex);
 
 						vertices[j * width + i] = vertex;
 					}
