@@ -31,7 +31,6 @@ namespace UnityEngine
         public Color GetColor(string name) => Get<Color>(name);
         public void SetColor(string name, Color value) => values[name] = value;
 
-        public float GetFloat(string name) => Get<float>(name);
         public void SetFloat(string name, float value) => values[name] = value;
 
         public Texture GetTexture(string name) => Get<Texture>(name);

@@ -100,21 +100,14 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh => sharedMesh;
     }
 
     public class Renderer : Component
     {
         Material[] materials = new Material[0];
         public Material[] sharedMaterials { get => (Material[])materials?.Clone(); set => materials = (Material[])value?.Clone(); }
-        public Material sharedMaterial
-        {
-            get => materials != null && materials.Length > 0 ? materials[0] : null;
-            set { if (materials == null || materials.Length == 0) materials = new Material[1]; materials[0] = value; }
-        }
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
-        public bool enabled { get; set; } = true;
     }
 
     public class MeshRenderer : Renderer { }

@@ -161,11 +161,6 @@ namespace UnityEngine
             return Array.ConvertAll(mips[0], c => (Color32)c);
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) mips[0][y * width + x] = Keep(color, HasAlpha);
-        }
-
         public void SetPixels(Color[] colors) => SetPixels(colors, 0);
 
         public void SetPixels(Color[] colors, int miplevel) => CopyInto(colors, mips[miplevel], HasAlpha);
