@@ -67,7 +67,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		[Theory]
 		[InlineData(MMData_SurfaceInfo.SURFACE_TYPE.Smooth)]
 		[InlineData(MMData_SurfaceInfo.SURFACE_TYPE.Flat)]
-		public void Terrain_becomes_chunks_on_its_heights_meeting_at_their_edges(MMData_SurfaceInfo.SURFACE_TYPE _surface)
+		public void Chunks_LieOnTheTerrainsHeightsAndMeetAtTheirEdges(MMData_SurfaceInfo.SURFACE_TYPE _surface)
 		{
 			Terrain terrain = MakeTerrain((x, y) => 0.5f + 0.4f * Mathf.Sin(x * 0.7f) * Mathf.Cos(y * 0.5f), TestScene.Solid(Color.white));
 			// Away from the origin: SampleHeight takes world positions, the chunks are local.
@@ -117,7 +117,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		[InlineData(MMData_TerrainTexture.ALPHA.TextureAlphaInvert, 0.6f, 0f)]
 		[InlineData(MMData_TerrainTexture.ALPHA.One, 1f, 1f)]
 		[InlineData(MMData_TerrainTexture.ALPHA.Zero, 0f, 0f)]
-		public void Terrain_texture_is_the_alphamap_weighted_sum_with_the_alpha_mode(MMData_TerrainTexture.ALPHA _alpha, float _leftAlpha, float _rightAlpha)
+		public void TerrainTexture_IsTheAlphamapWeightedSumWithTheAlphaMode(MMData_TerrainTexture.ALPHA _alpha, float _leftAlpha, float _rightAlpha)
 		{
 			Terrain terrain = Flat(TestScene.Solid(new Color(1, 0, 0, 1)), TestScene.Solid(new Color(0, 0, 1, 0.2f)));
 			// Left half of the alphamap 1/4 red + 3/4 blue, right half red only.
@@ -144,7 +144,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		[InlineData(MMData_TerrainTexture.SAMPLING_TYPE.FlatHard)]
 		[InlineData(MMData_TerrainTexture.SAMPLING_TYPE.FlatSmooth)]
 		[InlineData(MMData_TerrainTexture.SAMPLING_TYPE.FlatSmoother)]
-		public void Flat_terrain_texture_follows_the_sampling_type_per_triangle(MMData_TerrainTexture.SAMPLING_TYPE _sampling)
+		public void FlatTerrainTexture_FollowsTheSamplingTypePerTriangle(MMData_TerrainTexture.SAMPLING_TYPE _sampling)
 		{
 			// An uneven 3 x 3 texture tiled once, so colours are not linear across a triangle.
 			float[] r = { 0.1f, 0.9f, 0.3f, 0.7f, 0f, 0.5f, 1f, 0.2f, 0.6f };
@@ -181,7 +181,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		}
 
 		[Fact]
-		public void Lightmap_and_indirect_light_multiply_the_chunk_colours()
+		public void LightmapAndIndirectLight_MultiplyTheChunkColours()
 		{
 			Terrain terrain = Flat(TestScene.Solid(new Color(0.8f, 0.6f, 0.4f)));
 			terrain.lightmapIndex = 1;
@@ -201,7 +201,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		}
 
 		[Fact]
-		public void Ambient_occlusion_darkens_a_trench_and_leaves_open_ground_white()
+		public void Ao_DarkensATrenchAndLeavesOpenGroundWhite()
 		{
 			// A trench 1 unit deep along z at x = 3.5 .. 4.5, flat ground at height 1 elsewhere.
 			Terrain terrain = MakeTerrain((x, y) => x >= 7 && x <= 9 ? 0f : 1f);
@@ -233,7 +233,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		[InlineData("lightmap index outside", INFO.Terrain_Invalid_Lightmap_Index)]
 		[InlineData("unreadable lightmap", INFO.Terrain_Lightmap_Is_Not_Readable)]
 		[InlineData("null cube map", INFO.Invalid_Cubemap)]
-		public void Terrain_problems_are_reported_and_switch_their_option_off(string _case, INFO _expected)
+		public void Problem_IsReportedAndSwitchesItsOptionOff(string _case, INFO _expected)
 		{
 			Texture2D unreadable = TestScene.Solid(Color.red);
 			unreadable.Apply(false, true);
@@ -271,7 +271,7 @@ namespace ZennoLors.MeshMaterializer.Tests
 		}
 
 		[Fact]
-		public void Optimize_without_uv_keeps_colours_and_indirect_light_runs_without_a_callback()
+		public void OptimizeWithoutUv_KeepsColours_AndIndirectLightRunsWithoutACallback()
 		{
 			Run run = new Run();
 			run.optimize.isEnabled = true;
