@@ -14,14 +14,6 @@ namespace UnityEngine
 
         public Material(Shader shader) { this.shader = shader; }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            values = new Dictionary<string, object>(source.values);
-            scales = new Dictionary<string, Vector2>(source.scales);
-            offsets = new Dictionary<string, Vector2>(source.offsets);
-        }
 
         // A property exists once a value was set under its name.
         public bool HasProperty(string name) => values.ContainsKey(name);
@@ -83,7 +75,5 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++) Array.Copy(pixels, (y + j) * width + x, block, j * blockWidth, blockWidth);
             return block;
         }
-
-        internal override Color Texel(int x, int y) => pixels[y * width + x];
     }
 }

@@ -5,13 +5,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32,
-        DontSave = DontSaveInEditor | DontSaveInBuild | DontUnloadUnusedAsset,
-        HideAndDontSave = HideInHierarchy | DontSave | NotEditable
+        None = 0, HideAndDontSave = 61
     }
 
     public class Object

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32, Default, ARGBHalf, ARGBFloat }
+    public enum RenderTextureFormat { ARGB32 }
 
     public class RenderTexture : Texture
     {
@@ -24,18 +24,15 @@ namespace UnityEngine
         // Frees the contents, as Unity frees the GPU copy; the texture can be drawn into again.
         public void Release() => Array.Clear(pixels);
 
-        internal override Color Texel(int x, int y) => pixels[y * width + x];
-
         internal void Fill(Color color) => Array.Fill(pixels, color);
     }
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest, Material mat) => Blit(source, dest, mat, -1);
 
         // Shader passes cannot run here: the plain part is writing source, resampled bilinearly, into dest
-        // (the material and pass are ignored). Like Unity, it leaves dest as the active render target.
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
+        // (the material is ignored). Like Unity, it leaves dest as the active render target.
+        public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
             var result = new Color[dest.width * dest.height];
             for (int y = 0; y < dest.height; y++)

@@ -3,11 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureWrapMode { Repeat, Clamp }
 
-    public enum TextureFormat { Alpha8, RGB24, RGBA32, ARGB32, RGBAHalf, RGBAFloat }
+    public enum TextureFormat { RGB24, RGBA32, ARGB32, RGBAHalf }
 
-    public enum CubemapFace { Unknown = -1, PositiveX = 0, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
+    public enum CubemapFace { PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
 
     public class Texture : Object
     {
@@ -29,13 +29,7 @@ namespace UnityEngine
 
         internal int Wrap(int i, int n)
         {
-            switch (wrapMode)
-            {
-                case TextureWrapMode.Clamp: return Math.Clamp(i, 0, n - 1);
-                case TextureWrapMode.MirrorOnce: return Math.Clamp(i < 0 ? -i - 1 : i, 0, n - 1);
-                case TextureWrapMode.Mirror: int p = ((i % (2 * n)) + 2 * n) % (2 * n); return p < n ? p : 2 * n - 1 - p;
-                default: return ((i % n) + n) % n;
-            }
+            return wrapMode == TextureWrapMode.Clamp ? Math.Clamp(i, 0, n - 1) : ((i % n) + n) % n;
         }
 
         // Bilinear filter between the four texels around (u * width - 0.5, v * height - 0.5).
@@ -155,12 +149,6 @@ namespace UnityEngine
             return (Color[])mips[miplevel].Clone();
         }
 
-        public Color32[] GetPixels32()
-        {
-            CheckReadable();
-            return Array.ConvertAll(mips[0], c => (Color32)c);
-        }
-
         public void SetPixels(Color[] colors) => SetPixels(colors, 0);
 
         public void SetPixels(Color[] colors, int miplevel) => CopyInto(colors, mips[miplevel], HasAlpha);
@@ -208,11 +196,7 @@ namespace UnityEngine
 
         bool HasAlpha => format != TextureFormat.RGB24;
 
-        Color[][] Face(CubemapFace face)
-        {
-            if (face < CubemapFace.PositiveX || face > CubemapFace.NegativeZ) throw new ArgumentException("Invalid cubemap face " + face + ".");
-            return faces[(int)face];
-        }
+        Color[][] Face(CubemapFace face) => faces[(int)face];
 
         public Color[] GetPixels(CubemapFace face) => GetPixels(face, 0);
 
