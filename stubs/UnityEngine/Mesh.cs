@@ -52,7 +52,6 @@ namespace UnityEngine
 
         public int[] GetTriangles(int submesh) => Get(subMeshes[submesh]);
         public void SetTriangles(int[] indices, int submesh) => subMeshes[submesh] = Get(indices);
-        public void SetTriangles(List<int> indices, int submesh) => subMeshes[submesh] = indices?.ToArray() ?? new int[0];
 
         public void Clear()
         {
@@ -140,7 +139,7 @@ namespace UnityEngine
                 Vector3 p = Vector3.Cross(dir, e2), s = o - v0, q = Vector3.Cross(s, e1);
                 float inv = 1f / Vector3.Dot(e1, p), a = Vector3.Dot(s, p) * inv, b = Vector3.Dot(dir, q) * inv, d = Vector3.Dot(e2, q) * inv;
                 if (a < 0 || b < 0 || a + b > 1 || d < 0 || d > maxDistance || (found && d >= hit.distance)) continue;
-                hit = new RaycastHit { distance = d, point = o + dir * d, normal = n.normalized };
+                hit = new RaycastHit { distance = d };
                 found = true;
             }
             return found;

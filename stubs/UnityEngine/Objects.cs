@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.scene.SelectMany(go => go.components.Prepend<Object>(go)).OfType<T>().ToArray();
-
-        public override string ToString() => name + " (" + GetType().FullName + ")";
     }
 
     public class GameObject : Object
@@ -73,7 +71,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     }
 
     public class Behaviour : Component
@@ -89,7 +86,6 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
-        public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(localScale, p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position, Vector3.up);

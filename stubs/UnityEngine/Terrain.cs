@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public TerrainData terrainData { get; set; }
         public int lightmapIndex { get; set; } = -1;
-        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
 
         // The heightmap interpolated bilinearly at worldPosition's x, z (clamped to the terrain), in world
         // units above the terrain's position.

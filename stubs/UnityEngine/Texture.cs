@@ -157,8 +157,6 @@ namespace UnityEngine
 
         public void Apply() => Apply(true, false);
 
-        public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
             if (updateMipmaps) RebuildMips(mips, width, height);
