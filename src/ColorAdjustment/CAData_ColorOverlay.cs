@@ -41,15 +41,6 @@ namespace ZennoLors.MeshMaterializer.ColorAdjustment
         {
             Reset();
         }
-
-        public CAData_ColorOverlay(CAData_ColorOverlay _right)
-        {
-            // Every field is copied as it is.
-            isEnabled = _right.isEnabled;
-            color = _right.color;
-            blendMode = _right.blendMode;
-            intensity = _right.intensity;
-        }
         #endregion
 
 

@@ -33,13 +33,6 @@ namespace ZennoLors.MeshMaterializer.ColorAdjustment
         {
             Reset();
         }
-
-        public CAData_ColorSpace(CAData_ColorSpace _right)
-        {
-            // Every field is copied as it is.
-            isEnabled = _right.isEnabled;
-            colorSpace = _right.colorSpace;
-        }
         #endregion
 
 
