@@ -77,8 +77,10 @@ namespace ZennoLors.MeshMaterializer
             Vector2[] lightMapUV = meshNew.uv2;
 
             // The main colour loop reads this array by vertex index when vertex colour is included
-            // or a vertex-alpha mode is chosen, so it must hold one entry per vertex.
+            // or a vertex-alpha mode is chosen, so it must hold one entry per vertex. A mesh without
+            // vertex colours reads as white, so its vertex alpha is 1.
             Color[] _vertexColors = meshNew.colors;
+            if (_vertexColors.Length != meshNew.vertexCount) { _vertexColors = new Color[meshNew.vertexCount]; System.Array.Fill(_vertexColors, Color.white); }
 
 
             #region Mesh Main Textures

@@ -165,6 +165,8 @@ namespace ZennoLors.MeshMaterializer
 
 			Vector2[] lightUV = mesh.uv2;
 			Color[] inVertColor = mesh.colors;
+			// A mesh without vertex colours reads as white, so its vertex alpha is 1.
+			if (inVertColor.Length != mesh.vertexCount) { inVertColor = new Color[mesh.vertexCount]; Array.Fill(inVertColor, Color.white); }
 
 
 			//check if mesh has the UV sets the textures read from

@@ -101,6 +101,29 @@ namespace ZennoLors.MeshMaterializer.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(MMData_SurfaceInfo.SURFACE_TYPE.Smooth)]
+		[InlineData(MMData_SurfaceInfo.SURFACE_TYPE.Flat)]
+		public void NoVertexColours_ReadAsWhiteInTheVertexAlphaBlendAndAlphaModes(MMData_SurfaceInfo.SURFACE_TYPE _surface)
+		{
+			Color second = new Color(0.9f, 0.7f, 0.1f, 0.3f);
+			Material material = TestScene.Material(TestScene.Solid(new Color(0.2f, 0.4f, 0.6f, 0.5f)), Color.white);
+			material.SetTexture("_Detail", TestScene.Solid(second));
+			Mesh source = TestScene.Quad();
+			source.colors = null;
+			Bake bake = new Bake();
+			bake.surface.surfaceType = _surface;
+			bake.texture.texture_2_Name = "_Detail";
+			bake.texture.texture_2_blendType = MMData_MeshTextureAndColor.BLEND_TYPE.VertexColorAlpha;
+			bake.texture.alpha = MMData_MeshTextureAndColor.ALPHA.VertexAlphaInvert;
+
+			Mesh mesh = bake.Run(TestScene.Renderer(source, material));
+
+			// Vertex alpha 1: the blend gives the second texture and the inverted alpha is 0.
+			Assert.Equal(_surface == MMData_SurfaceInfo.SURFACE_TYPE.Flat ? 6 : 4, mesh.colors.Length);
+			foreach (Color color in mesh.colors) AssertColor(new Color(second.r, second.g, second.b, 0f), color);
+		}
+
 		[Fact]
 		public void SkinnedRenderer_MeshAndMaterialsComeFromTheSkinnedMeshRenderer()
 		{
