@@ -598,6 +598,7 @@ namespace ZennoLors.MeshMaterializer
 						{		
 							//Mipmap check stuff
 							if(textures[i] == null) continue;
+							Texture2D sourceTexture = textures[i];
 
 							// Runs on the deduplicated list, so each distinct texture is processed
 							// once.
@@ -650,11 +651,12 @@ namespace ZennoLors.MeshMaterializer
                                 BlurTexture(textures[i], mmMeshMainTexture.texture_1_blurAmount, mmMeshMainTexture.texture_1_blurDownSample, ref blurResult);
 
 
-								if(mmMeshMainTexture.texture_1_useMipmap == false)
+								if(textures[i] == sourceTexture)
 								{
-									// Without mipmaps the slot still refers to the material's own
-									// texture. The blurred pixels therefore go into a new
-									// Texture2D instead of changing that asset.
+									// Without a mipmap copy (mipmaps off, or the texture has none)
+									// the slot still refers to the material's own texture. The
+									// blurred pixels therefore go into a new Texture2D instead of
+									// changing that asset.
 									textures[i] = new Texture2D(blurResult.width, blurResult.height);
 								}
 								else
@@ -893,6 +895,7 @@ namespace ZennoLors.MeshMaterializer
 						for(int i = 0; i < textures.Count; i++)
 						{		
 							if(textures[i] == null) continue;
+							Texture2D sourceTexture = textures[i];
 							//Mipmap resolution check
 							if(mmMeshMainTexture.texture_2_useMipmap)
 							{
@@ -938,7 +941,7 @@ namespace ZennoLors.MeshMaterializer
 								
 
 
-								if(mmMeshMainTexture.texture_2_useMipmap == false)
+								if(textures[i] == sourceTexture)
 								{
 									textures[i] = new Texture2D(blurResult.width, blurResult.height);
 								}
@@ -1293,7 +1296,7 @@ namespace ZennoLors.MeshMaterializer
                             Texture2D blurResult = null;
                             BlurTexture(lightMapTexture, mmLightmap.blurAmount, mmLightmap.blurDownSample, ref blurResult);
 
-							if(mmLightmap.useMipmap == false)
+							if(lightMapTexture == lightMapData.lightmapLight)
 							{
 								lightMapTexture = new Texture2D(blurResult.width, blurResult.height);
 							}
@@ -1517,6 +1520,7 @@ namespace ZennoLors.MeshMaterializer
 					{		
 						//Mipmap check stuff
 						if(textures[i] == null) continue;
+						Texture2D sourceTexture = textures[i];
 						if(mmMeshDisplace.useMipmap)
 						{
 							if(textures[i].mipmapCount == 1)
@@ -1579,7 +1583,7 @@ namespace ZennoLors.MeshMaterializer
 
 
 
-							if(mmMeshDisplace.useMipmap == false)
+							if(textures[i] == sourceTexture)
 							{
 								textures[i] = new Texture2D(blurResult.width, blurResult.height);
 							}

@@ -41,11 +41,12 @@ namespace ZennoLors.MeshMaterializer.Tests
 			return result;
 		}
 
-		/// <summary>Bakes a quad with _texture as main texture (0), lightmap (1) or displace map (2); gives colours and vertices.</summary>
-		static float[] BakeMap(int _map, Texture2D _texture, bool _blur, out Bake _bake)
+		/// <summary>Bakes a quad with _texture as main texture (0), lightmap (1), displace map (2) or second texture (3); gives colours and vertices.</summary>
+		static float[] BakeMap(int _map, Texture2D _texture, bool _blur, out Bake _bake, bool _mipmap = false)
 		{
-			Material material = TestScene.Material(_map == 0 ? _texture : null, Color.white);
+			Material material = TestScene.Material(_map == 0 ? _texture : _map == 3 ? TestScene.Solid(Color.white) : null, Color.white);
 			if (_map == 2) material.SetTexture("_ParallaxMap", _texture);
+			if (_map == 3) material.SetTexture("_Detail", _texture);
 			MeshRenderer renderer = TestScene.Renderer(TestScene.Quad(), material);
 			if (_map == 1)
 			{
@@ -54,7 +55,11 @@ namespace ZennoLors.MeshMaterializer.Tests
 			}
 
 			_bake = new Bake();
-			_bake.texture.isEnabled = _map == 0;
+			_bake.texture.isEnabled = _map == 0 || _map == 3;
+			_bake.texture.texture_2_Name = _map == 3 ? "_Detail" : "";
+			_bake.texture.texture_2_useBlur = _blur;
+			_bake.texture.texture_2_blurDownSample = 1;
+			_bake.texture.texture_1_useMipmap = _bake.texture.texture_2_useMipmap = _bake.lightmap.useMipmap = _bake.displace.useMipmap = _mipmap;
 			_bake.texture.texture_1_useBlur = _blur;
 			_bake.texture.texture_1_blurDownSample = 1;
 			_bake.lightmap.isEnabled = _map == 1;
@@ -99,6 +104,21 @@ namespace ZennoLors.MeshMaterializer.Tests
 				Assert.DoesNotContain(Info.Missing_Blur_Shader, bake.info);
 				AssertClose(BakeMap(map, half, false, out _), blurred);
 				Assert.Contains(blurred.Select((v, i) => System.Math.Abs(v - plain[map][i])), d => d > 0.01f);
+			}
+		}
+
+		[Fact]
+		public void Blur_WithMipmapsOnForAMapThatHasNone_LeavesTheMapAsItWas()
+		{
+			Info[] noMipmaps = { Info.Mesh_Texture_1_Has_No_Mipmaps, Info.Lightmap_Has_No_Mipmaps, Info.Displace_Texture_Has_No_Mipmaps, Info.Mesh_Texture_2_Has_No_Mipmaps };
+			for (int map = 0; map < 4; map++)
+			{
+				Texture2D source = TestScene.Gradient(8, 4);
+				Color[] pixels = source.GetPixels();
+				BakeMap(map, source, true, out Bake bake, true);
+				Assert.Contains(noMipmaps[map], bake.info);
+				Assert.Equal(8, source.width);
+				Assert.Equal(pixels, source.GetPixels());
 			}
 		}
 
