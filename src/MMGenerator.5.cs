@@ -632,10 +632,9 @@ namespace ZennoLors.MeshMaterializer
 					rayDir = rayDir * (_mmAmbientOcclusion.range / rayDir.magnitude);
 					RaycastHit hit;
 					// Ray starts 0.1 units back along the normal's reflection so it does not hit
-					// the vertex's own surface at distance zero. The max distance is the length of
-					// the world position plus the ray, not the range; hits beyond range still add
-					// 0 through the clamp.
-					if (mc.Raycast(new Ray(vertexWorld - (reflectDir * 0.1f), rayDir), out hit, Vector3.Magnitude(vertexWorld + rayDir)))
+					// the vertex's own surface at distance zero. The max distance is the range;
+					// hits beyond it would add 0 through the clamp anyway.
+					if (mc.Raycast(new Ray(vertexWorld - (reflectDir * 0.1f), rayDir), out hit, _mmAmbientOcclusion.range))
 					{
 						// Hits closer than the minimum range are ignored, so a hit from the
 						// starting surface itself never counts as occlusion.

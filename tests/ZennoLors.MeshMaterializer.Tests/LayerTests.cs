@@ -129,6 +129,22 @@ namespace ZennoLors.MeshMaterializer.Tests
 		}
 
 		[Fact]
+		public void Ao_RaycastCountsHitsWithinRangeWhereverTheObjectStands()
+		{
+			Mesh corner = Corner();
+			Func<Vector3, Color[]> run = position =>
+			{
+				MeshRenderer renderer = TestScene.Renderer(corner, TestScene.Material(null, Color.white));
+				renderer.transform.position = position;
+				return AoBake(Surface.Smooth).Run(renderer).colors;
+			};
+			// Floor vertex 2 at (0, -1, 0): its rays up toward the wall end near the origin. The wall's
+			// bottom vertices lie in the floor's plane, where grazing hits turn on rounding: floor only.
+			Color[] nearOrigin = run(new Vector3(0f, -1f, -0.9f)), far = run(new Vector3(50f, 50f, 50f));
+			for (int k = 0; k < 4; k++) Near(far[k], nearOrigin[k], k);
+		}
+
+		[Fact]
 		public void Ao_ShadowColorPowerAlphaChannelAndDirtTextureShapeTheCorner()
 		{
 			Mesh corner = Corner();
