@@ -13,7 +13,7 @@ namespace ZennoLors.MeshMaterializer
 			bool normalRecalculated = false;
 
 			// Missing or mismatched normals are generated for displacement only. The flag lets the
-			// end of the method clear them again.
+			// end of the method clear them again, unless recalculated normals were asked for.
 			if (_mesh.normals == null || _mesh.normals.Length != _mesh.vertexCount) { _mesh.RecalculateNormals(); normalRecalculated = true; }
 			Vector3[] meshNormals = _mesh.normals;
 
@@ -111,13 +111,13 @@ namespace ZennoLors.MeshMaterializer
 			{
 				int[] meshTriangles = _mesh.triangles;
 				Vector4[] newTangents;
-				// Tangents are built from the pre-displacement vertices and normals, and from the
-				// displacement UV set rather than always UV0.
-				GenerateTangents(newVertices, meshTriangles, meshNormals, uvForDisplace, out newTangents);
+				// Tangents follow the final mesh: its displaced vertices, its normals and UV0 (the
+				// displacement UV set when the mesh has no UV0).
+				GenerateTangents(_mesh.vertices, meshTriangles, _mesh.normals, _mesh.uv.Length == _mesh.vertexCount ? _mesh.uv : uvForDisplace, out newTangents);
 				_mesh.tangents = newTangents;
 			}
 
-			if(normalRecalculated) { _mesh.normals = null; }
+			if(normalRecalculated && !mmMeshDisplace.recalculateNormals) { _mesh.normals = null; }
 
 			_mesh.RecalculateBounds();
 		}

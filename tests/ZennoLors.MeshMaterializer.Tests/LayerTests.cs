@@ -190,6 +190,28 @@ namespace ZennoLors.MeshMaterializer.Tests
 			}
 		}
 
+		[Fact]
+		public void Displace_RecalculatedNormalsAndTangentsFollowTheDisplacedSurfaceAndUv0()
+		{
+			Mesh quad = TestScene.Quad();
+			quad.normals = null;
+			quad.uv2 = quad.uv.Select(uv => new Vector2(uv.y, uv.x)).ToArray();
+			Bake bake = DisplaceBake(Surface.Smooth, MMData_MeshDisplace.SAVE_TYPE.DisplaceVertex);
+			bake.displace.uvSet = MMData_MeshDisplace.UV_SET.UV1;
+			bake.displace.recalculateTangents = true;
+			Mesh baked = bake.Run(Displaced(quad));
+
+			// Displaced along -z by Gray(uv2) = Gray(y, x): the plane z = -(0.587 x + 0.299 y + 0.057).
+			Vector3 normal = -new Vector3(0.587f, 0.299f, 1f).normalized, alongU = new Vector3(1f, 0f, -0.587f).normalized;
+			Assert.Equal(4, baked.normals.Length);
+			for (int k = 0; k < 4; k++)
+			{
+				Vector4 t = baked.tangents[k];
+				Assert.True(Vector3.Distance(normal, baked.normals[k]) < 1e-3f, "normal " + k + ": " + baked.normals[k]);
+				Assert.True(Vector3.Distance(alongU, new Vector3(t.x, t.y, t.z)) < 1e-3f, "tangent " + k + ": " + t);
+			}
+		}
+
 		[Theory, InlineData(Surface.Smooth), InlineData(Surface.Flat)]
 		public void Displace_SaveToColorDarkensByTheValueOverTheStrongest(Surface surface)
 		{
