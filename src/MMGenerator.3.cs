@@ -147,7 +147,9 @@ namespace ZennoLors.MeshMaterializer
 			{
 				// The copy has the same triangles as the original, so converting either yields the
 				// same vertex order the remapped arrays above rely on.
+				Mesh originalCopy = mesh;
 				mesh = CopyMeshAsFlat(ref mesh);
+				UnityEngine.Object.DestroyImmediate(originalCopy);
 			}
 			else
 			{

@@ -420,6 +420,7 @@ namespace ZennoLors.MeshMaterializer
 			occlusionCamera.targetTexture = null;
 
 			renderTexture.Release();
+			Object.DestroyImmediate(renderTexture);
 			renderTexture = null;
 
 			//	Restore lastActiveTexture
@@ -534,11 +535,11 @@ namespace ZennoLors.MeshMaterializer
 			for(int i = 0; i < _mesh.vertexCount; i++)
 			{
 				//	intensify
-				if(_mmAmbientOcclusion.solver == MMData_AmbientOcclusion.SOLVER.OcclusionRender && SystemInfo.supportsRenderTextures)
+				if(_mmAmbientOcclusion.isEnabled == false || (_mmAmbientOcclusion.solver == MMData_AmbientOcclusion.SOLVER.OcclusionRender && SystemInfo.supportsRenderTextures))
 				{
-					// Occlusion-render values are already 0..1 with 1 meaning unoccluded, so
-					// intensity scales only the darkness: 0.8 with intensity 2 gives 1 - 0.4 =
-					// 0.6.
+					// Occlusion-render values (and the neutral 1 of a disabled pass) are already
+					// 0..1 with 1 meaning unoccluded, so intensity scales only the darkness: 0.8
+					// with intensity 2 gives 1 - 0.4 = 0.6.
 					aoValues[i] = 1f - Mathf.Clamp01((1f - aoValues[i]) * _mmAmbientOcclusion.intensity);
 				}
 				else
