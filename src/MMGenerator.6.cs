@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using ZennoLors.MeshMaterializer.ColorAdjustment;
 using ZennoLors.MeshMaterializer.Internal;
@@ -252,6 +253,16 @@ namespace ZennoLors.MeshMaterializer
 
         //HELPERS - TEXTURES
         #region HELPERS_TEXTURES
+        // The slot already holding _texture with the same scale and offset, or -1.
+        private static int FindSharedTexture(List<Texture2D> _textures, List<Vector2> _scale, List<Vector2> _offset, Texture2D _texture, Vector2 _textureScale, Vector2 _textureOffset)
+        {
+            for (int i = 0; i < _textures.Count; i++)
+            {
+                if (_textures[i] == _texture && _scale[i].Equals(_textureScale) && _offset[i].Equals(_textureOffset)) return i;
+            }
+            return -1;
+        }
+
         private static Texture2D GetTextureByMipmap(Texture2D _texture, int _level)
         {
             // The level is kept inside the mip chain, so a request past the last level reads

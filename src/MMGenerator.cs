@@ -572,9 +572,10 @@ namespace ZennoLors.MeshMaterializer
 							// its own slot. Later submeshes with the same texture point back to
 							// that slot and add a null, so each distinct texture is mipmapped and
 							// blurred only once. Example: submeshes 0 and 2 share A and 1 uses B,
-							// giving textures [A, B, null] and IDs [0, 1, 0]. Only the first
-							// material's scale and offset are kept for a shared texture.
-							if(textures.Contains(texture) == false)
+							// giving textures [A, B, null] and IDs [0, 1, 0]. A slot is shared
+							// only where the scale and offset match too.
+							int sharedID = FindSharedTexture(textures, scale, offset, texture, mats[i].GetTextureScale(mmMeshMainTexture.texture_1_Name), mats[i].GetTextureOffset(mmMeshMainTexture.texture_1_Name));
+							if(sharedID < 0)
 							{
 								textures.Add(texture);
 								scale.Add(mats[i].GetTextureScale(mmMeshMainTexture.texture_1_Name));
@@ -584,7 +585,7 @@ namespace ZennoLors.MeshMaterializer
 							}
 							else
 							{
-								mainTexturesIDs[i] = textures.IndexOf(texture);
+								mainTexturesIDs[i] = sharedID;
 
 								textures.Add(null);
 								scale.Add(Vector2.zero);
@@ -869,7 +870,8 @@ namespace ZennoLors.MeshMaterializer
 
 							//add or link unique texture
 							perSubMeshData[i].secondTexture = true;				
-							if(textures.Contains(texture) == false)
+							int sharedID = FindSharedTexture(textures, scale, offset, texture, mats[i].GetTextureScale(mmMeshMainTexture.texture_2_Name), mats[i].GetTextureOffset(mmMeshMainTexture.texture_2_Name));
+							if(sharedID < 0)
 							{
 								textures.Add(texture);
 								scale.Add(mats[i].GetTextureScale(mmMeshMainTexture.texture_2_Name));
@@ -881,7 +883,7 @@ namespace ZennoLors.MeshMaterializer
 							}
 							else
 							{
-								secondTexturesIDs[i] = textures.IndexOf(texture);
+								secondTexturesIDs[i] = sharedID;
 
 								textures.Add(null);
 								scale.Add(Vector2.zero);
@@ -1491,7 +1493,8 @@ namespace ZennoLors.MeshMaterializer
 
 						//add or link unique texture
 						perSubMeshData[i].displace = true;			
-						if(textures.Contains(texture) == false)
+						int sharedID = FindSharedTexture(textures, scale, offset, texture, mats[i].GetTextureScale(mmMeshDisplace.textureName), mats[i].GetTextureOffset(mmMeshDisplace.textureName));
+						if(sharedID < 0)
 						{
 							textures.Add(texture);
 							scale.Add(mats[i].GetTextureScale(mmMeshDisplace.textureName));
@@ -1501,7 +1504,7 @@ namespace ZennoLors.MeshMaterializer
 						}
 						else
 						{
-							displaceTexturesIDs[i] = textures.IndexOf(texture);
+							displaceTexturesIDs[i] = sharedID;
 
 							textures.Add(null);
 							scale.Add(Vector2.zero);

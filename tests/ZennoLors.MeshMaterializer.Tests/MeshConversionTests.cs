@@ -125,6 +125,32 @@ namespace ZennoLors.MeshMaterializer.Tests
 		}
 
 		[Fact]
+		public void SharedTexture_EachMaterialKeepsItsOwnScaleAndOffset()
+		{
+			Texture2D texture = TestScene.Gradient(4, 4);
+			Vector2 scale = new Vector2(0.25f, 0.25f), offset = new Vector2(0.5f, 0.1f);
+			Material[] materials = { TestScene.Material(texture, Color.white), TestScene.Material(texture, Color.white) };
+			foreach (Material material in materials) { material.SetTexture("_Detail", texture); material.SetTexture("_ParallaxMap", texture); }
+			foreach (string name in new[] { "_MainTex", "_Detail", "_ParallaxMap" }) { materials[1].SetTextureScale(name, scale); materials[1].SetTextureOffset(name, offset); }
+			Mesh source = TestScene.Quad();
+			source.subMeshCount = 2;
+			source.SetTriangles(new[] { 0, 2, 1 }, 0);
+			source.SetTriangles(new[] { 1, 2, 3 }, 1);
+			Bake bake = new Bake();
+			bake.texture.texture_2_Name = "_Detail";
+			bake.texture.texture_2_blendType = MMData_MeshTextureAndColor.BLEND_TYPE.Multiply;
+			bake.displace.isEnabled = true;
+			bake.displace.readFrom = MMData_MeshDisplace.READ_FROM.R;
+
+			Mesh mesh = bake.Run(TestScene.Renderer(source, materials));
+
+			// Vertex 3, uv (1, 1), is in submesh 1 only: all three maps are read at scale + offset.
+			Color texel = texture.GetPixelBilinear(scale.x + offset.x, scale.y + offset.y);
+			AssertColor(Opaque(texel * texel), mesh.colors[3]);
+			Assert.True(Vector3.Distance(source.vertices[3] + source.normals[3] * texel.r, mesh.vertices[3]) < 1e-4f, "vertex 3: " + mesh.vertices[3]);
+		}
+
+		[Fact]
 		public void SkinnedRenderer_MeshAndMaterialsComeFromTheSkinnedMeshRenderer()
 		{
 			Color texel = new Color(0.2f, 0.4f, 0.6f, 0.5f), tint = new Color(1f, 0.5f, 0.25f, 0.8f);
