@@ -359,6 +359,9 @@ namespace ZennoLors.MeshMaterializer
 
 
 
+				// A disabled section bakes no vertex colour, so the flag must not hold back the
+				// default colour.
+				if(mmMeshMainTexture.isEnabled == false) mmMeshMainTexture.includeVertexColor = false;
 				
 			//MAIN TEXTURE CHECK
 				if(mmMeshMainTexture.isEnabled)

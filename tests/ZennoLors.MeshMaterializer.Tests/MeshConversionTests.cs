@@ -151,6 +151,19 @@ namespace ZennoLors.MeshMaterializer.Tests
 		}
 
 		[Fact]
+		public void DisabledTextureSection_BakesTheDefaultColourWhateverItsVertexColourFlag()
+		{
+			Bake bake = new Bake();
+			bake.texture.isEnabled = false;
+			bake.texture.includeVertexColor = true;
+			bake.surface.defaultColor = new Color(0.3f, 0.6f, 0.9f, 0.7f);
+
+			Mesh mesh = bake.Run(TestScene.Renderer(TestScene.Quad(), TestScene.Material(TestScene.Solid(Color.red), Color.white)));
+
+			foreach (Color color in mesh.colors) AssertColor(bake.surface.defaultColor, color);
+		}
+
+		[Fact]
 		public void SkinnedRenderer_MeshAndMaterialsComeFromTheSkinnedMeshRenderer()
 		{
 			Color texel = new Color(0.2f, 0.4f, 0.6f, 0.5f), tint = new Color(1f, 0.5f, 0.25f, 0.8f);
