@@ -707,6 +707,13 @@ namespace ZennoLors.MeshMaterializer
 				
 				_orgMesh.colors = cResult;
 			}
+			else if( mmSurfaceInfo.surfaceType == MMData_SurfaceInfo.SURFACE_TYPE.Flat )
+			{
+				// Without saved colours the chunk is still made flat, as the trimming below expects.
+				string orgName = _orgMesh.name;
+				_orgMesh = CopyMeshAsFlat( ref _orgMesh );
+				_orgMesh.name = CorrectName( orgName );
+			}
 			
 		#endregion
 

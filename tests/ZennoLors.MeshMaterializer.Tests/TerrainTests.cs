@@ -285,5 +285,19 @@ namespace ZennoLors.MeshMaterializer.Tests
 			Assert.Equal(9, chunks[0].vertexCount);
 			AllNear(new Color(0.4f, 0.2f, 0.4f, 1f), chunks);
 		}
+
+		[Fact]
+		public void FlatWithoutSavedColours_IsStillOneVertexPerTriangleCorner()
+		{
+			Run run = new Run();
+			run.surface.surfaceType = MMData_SurfaceInfo.SURFACE_TYPE.Flat;
+			run.optimize.isEnabled = true;
+			run.optimize.saveColor = false;
+
+			Mesh chunk = run.Go(Flat(TestScene.Solid(Color.white)))[0];
+
+			Assert.Empty(chunk.colors);
+			Assert.Equal(Enumerable.Range(0, 24), chunk.triangles);
+		}
 	}
 }
