@@ -326,7 +326,7 @@ namespace ZennoLors.MeshMaterializer
 			for (int i = 0; i < _vertices.Length; i++)
 			{
 				//	Get binded normal in world space
-				Vector3 bindPoseNormalWorldSpace = _transform.TransformDirection(_normals[i]).normalized;
+				Vector3 bindPoseNormalWorldSpace = NormalToWorld(_transform, _normals[i]);
 
 				//	Get destination face
 				CubemapFace cubemapFace;
@@ -401,7 +401,7 @@ namespace ZennoLors.MeshMaterializer
 				if (callback != null) { if (i % 100 == 0) { callback("Generating Indirect Lighting ", (float)i / _vertices.Length); } }
 
 				Vector3 vertexWorldSpace = _transform.TransformPoint(_vertices[i]);
-				Vector3 normalWorldSpace = _transform.TransformDirection(_normals[i]).normalized;
+				Vector3 normalWorldSpace = NormalToWorld(_transform, _normals[i]);
 
 				occlusionGO.transform.position = vertexWorldSpace;
 				occlusionGO.transform.LookAt(vertexWorldSpace + normalWorldSpace);
@@ -609,8 +609,7 @@ namespace ZennoLors.MeshMaterializer
 
 				Vector3 vertexNormal = meshNormals[i];
 				Vector3 vertexWorld = _transform.TransformPoint(meshVertices[i]);
-				Vector3 vertexNormalWorld = _transform.TransformPoint(meshVertices[i] + vertexNormal);
-				Vector3 normalWorld = (vertexNormalWorld - vertexWorld).normalized;
+				Vector3 normalWorld = NormalToWorld(_transform, vertexNormal);
 
 				float vertexDistanceValue = 0f;
 

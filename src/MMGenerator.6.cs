@@ -253,6 +253,14 @@ namespace ZennoLors.MeshMaterializer
 
         //HELPERS - TEXTURES
         #region HELPERS_TEXTURES
+        // A normal goes to world space through the inverse scale before the rotation, so it stays
+        // perpendicular to a surface scaled differently per axis.
+        private static Vector3 NormalToWorld(Transform _transform, Vector3 _normal)
+        {
+            Vector3 scale = _transform.lossyScale;
+            return _transform.TransformDirection(new Vector3(_normal.x / scale.x, _normal.y / scale.y, _normal.z / scale.z)).normalized;
+        }
+
         // The slot already holding _texture with the same scale and offset, or -1.
         private static int FindSharedTexture(List<Texture2D> _textures, List<Vector2> _scale, List<Vector2> _offset, Texture2D _texture, Vector2 _textureScale, Vector2 _textureOffset)
         {
@@ -458,7 +466,7 @@ namespace ZennoLors.MeshMaterializer
                     if (callback != null) { if (i % 100 == 0) { callback("Generating Ambient Occlusion ", (float)i / meshVertices.Length); } }
 
                     Vector3 vertexWorldSpace = _transform.TransformPoint(meshVertices[i]);
-                    Vector3 normalWorldSpace = _transform.TransformDirection(meshNormals[i]).normalized;
+                    Vector3 normalWorldSpace = NormalToWorld(_transform, meshNormals[i]);
 
                     occlusionGO.transform.position = vertexWorldSpace;
                     occlusionGO.transform.LookAt(vertexWorldSpace + normalWorldSpace);

@@ -86,6 +86,8 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
+        // No parents here, so the world scale is the local one.
+        public Vector3 lossyScale => localScale;
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(localScale, p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position, Vector3.up);

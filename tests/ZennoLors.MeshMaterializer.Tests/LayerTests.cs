@@ -172,6 +172,18 @@ namespace ZennoLors.MeshMaterializer.Tests
 			Near(new Color(0.2f * dark + masked, 0.4f * dark + masked, 0.6f * dark + masked, 1f), run());
 		}
 
+		[Fact]
+		public void ScaledRenderer_NormalsGoToWorldSpaceThroughTheInverseScale()
+		{
+			// The slope y = 0.8 x scaled (1, 4, 1) is y = 3.2 x in the world: its normal (-3.2, 1, 0) points mostly -x.
+			MeshRenderer scaled = Plain(Slope());
+			scaled.transform.localScale = new Vector3(1f, 4f, 1f);
+			Bake cube = CubeBake(Surface.Smooth, Sky());
+			foreach (Color c in cube.Run(scaled).colors) Near(Tint * Lit(cube.indirect.skyColor, Faces[1], cube.indirect.contrast, cube.indirect.intensity), c);
+			// Open ground: no ray around the true normal meets the slope.
+			foreach (Color c in AoBake(Surface.Smooth).Run(scaled).colors) Near(Tint, c);
+		}
+
 		[Theory, InlineData(Surface.Smooth), InlineData(Surface.Flat)]
 		public void Displace_MovesEachVertexAlongItsNormalByPoweredValueTimesStrength(Surface surface)
 		{
@@ -312,6 +324,17 @@ namespace ZennoLors.MeshMaterializer.Tests
 			mesh.normals = new[] { Vector3.up, Vector3.up, Vector3.up, Vector3.up, -Vector3.forward, -Vector3.forward, -Vector3.forward, -Vector3.forward };
 			mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 0.9f), new Vector2(1, 0.9f), new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
 			mesh.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 6, 5, 5, 6, 7 };
+			return mesh;
+		}
+
+		/// <summary>An open 5 x 5 grid on the slope y = 0.8 x, facing (-0.8, 1, 0).</summary>
+		static Mesh Slope()
+		{
+			Mesh mesh = new Mesh();
+			mesh.vertices = Enumerable.Range(0, 25).Select(i => new Vector3(i % 5, 0.8f * (i % 5), i / 5)).ToArray();
+			mesh.uv = Enumerable.Range(0, 25).Select(i => new Vector2(i % 5 / 4f, i / 5 / 4f)).ToArray();
+			mesh.triangles = Enumerable.Range(0, 16).SelectMany(q => { int o = q / 4 * 5 + q % 4; return new[] { o, o + 5, o + 6, o + 1, o, o + 6 }; }).ToArray();
+			mesh.RecalculateNormals();
 			return mesh;
 		}
 
