@@ -237,7 +237,7 @@ namespace ZennoLors.MeshMaterializer
 			}
 		}
 
-		//	AMBIENT OCCLUSION
+		//	INDIRECT LIGHTING
 		private static Color[] GenerateIndirectLighting(Vector3[] _vertices, Vector3[] _normals, Transform _transform, MMData_IndirectLighting _indirectLighting)
 		{
 			// Bad input returns null so the caller can tell failure apart from a colour result.
@@ -253,11 +253,11 @@ namespace ZennoLors.MeshMaterializer
 					Debug.LogWarning("Target device does not support RenderTextures. Indirect Lighting can not be calculated.\n");
 				}
 
-				Color[] blackColors = new Color[_vertices.Length];
+				Color[] whiteColors = new Color[_vertices.Length];
 				// When disabled, or when render textures are unsupported, the result is white,
 				// which is neutral when multiplied.
-				for (int i = 0; i < _vertices.Length; i++) { blackColors[i] = Color.white; }
-				return blackColors;
+				for (int i = 0; i < _vertices.Length; i++) { whiteColors[i] = Color.white; }
+				return whiteColors;
 			}
 			else if (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.SolidColor || (_indirectLighting.solver == MMData_IndirectLighting.SOLVER.CubeMap && _indirectLighting.cubeMap == null))
 			{
@@ -280,68 +280,67 @@ namespace ZennoLors.MeshMaterializer
 		private static Color[] GenerateIndirectLighting_CubeMap(Vector3[] _vertices, Vector3[] _normals, Transform _transform, MMData_IndirectLighting _indirectLighting)
 		{
 			// Each cubemap face is copied into a clamped Texture2D so GetPixelBilinear can sample
-			// it. The names Front, Back and so on do not match the face each texture holds; the
-			// switch below pairs them by CubemapFace.
-			Texture2D cubemapFrontFaceTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
-			Texture2D cubemapBackFaceTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
-			Texture2D cubemapLeftFaceTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
-			Texture2D cubemapRightFaceTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
-			Texture2D cubemapUpFaceTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
-			Texture2D cubemapDownFaceTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
+			// it.
+			Texture2D cubemapPositiveXTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
+			Texture2D cubemapPositiveYTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
+			Texture2D cubemapPositiveZTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
+			Texture2D cubemapNegativeXTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
+			Texture2D cubemapNegativeYTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
+			Texture2D cubemapNegativeZTex = new Texture2D(_indirectLighting.cubeMap.width, _indirectLighting.cubeMap.height, TextureFormat.RGB24, true);
 
-			cubemapFrontFaceTex.wrapMode = TextureWrapMode.Clamp;
-			cubemapBackFaceTex.wrapMode = TextureWrapMode.Clamp;
-			cubemapLeftFaceTex.wrapMode = TextureWrapMode.Clamp;
-			cubemapRightFaceTex.wrapMode = TextureWrapMode.Clamp;
-			cubemapUpFaceTex.wrapMode = TextureWrapMode.Clamp;
-			cubemapDownFaceTex.wrapMode = TextureWrapMode.Clamp;
+			cubemapPositiveXTex.wrapMode = TextureWrapMode.Clamp;
+			cubemapPositiveYTex.wrapMode = TextureWrapMode.Clamp;
+			cubemapPositiveZTex.wrapMode = TextureWrapMode.Clamp;
+			cubemapNegativeXTex.wrapMode = TextureWrapMode.Clamp;
+			cubemapNegativeYTex.wrapMode = TextureWrapMode.Clamp;
+			cubemapNegativeZTex.wrapMode = TextureWrapMode.Clamp;
 
-			cubemapFrontFaceTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.PositiveX));
-			cubemapFrontFaceTex.Apply();
+			cubemapPositiveXTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.PositiveX));
+			cubemapPositiveXTex.Apply();
 			
-			cubemapBackFaceTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.PositiveY));
-			cubemapBackFaceTex.Apply();
+			cubemapPositiveYTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.PositiveY));
+			cubemapPositiveYTex.Apply();
 			
-			cubemapLeftFaceTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.PositiveZ));
-			cubemapLeftFaceTex.Apply();
+			cubemapPositiveZTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.PositiveZ));
+			cubemapPositiveZTex.Apply();
 			
-			cubemapRightFaceTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX));
-			cubemapRightFaceTex.Apply();
+			cubemapNegativeXTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX));
+			cubemapNegativeXTex.Apply();
 			
-			cubemapUpFaceTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.NegativeY));
-			cubemapUpFaceTex.Apply();
+			cubemapNegativeYTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.NegativeY));
+			cubemapNegativeYTex.Apply();
 			
-			cubemapDownFaceTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.NegativeZ));
-			cubemapDownFaceTex.Apply();
+			cubemapNegativeZTex.SetPixels(_indirectLighting.cubeMap.GetPixels(CubemapFace.NegativeZ));
+			cubemapNegativeZTex.Apply();
 
-			cubemapFrontFaceTex.hideFlags = HideFlags.HideAndDontSave;
-			cubemapBackFaceTex.hideFlags = HideFlags.HideAndDontSave;
-			cubemapLeftFaceTex.hideFlags = HideFlags.HideAndDontSave;
-			cubemapRightFaceTex.hideFlags = HideFlags.HideAndDontSave;
-			cubemapUpFaceTex.hideFlags = HideFlags.HideAndDontSave;
-			cubemapDownFaceTex.hideFlags = HideFlags.HideAndDontSave;
+			cubemapPositiveXTex.hideFlags = HideFlags.HideAndDontSave;
+			cubemapPositiveYTex.hideFlags = HideFlags.HideAndDontSave;
+			cubemapPositiveZTex.hideFlags = HideFlags.HideAndDontSave;
+			cubemapNegativeXTex.hideFlags = HideFlags.HideAndDontSave;
+			cubemapNegativeYTex.hideFlags = HideFlags.HideAndDontSave;
+			cubemapNegativeZTex.hideFlags = HideFlags.HideAndDontSave;
 
 			Color[] newVertexColor = new Color[_vertices.Length];
 
 			for (int i = 0; i < _vertices.Length; i++)
 			{
-				//	Get binded normal in world space
-				Vector3 bindPoseNormalWorldSpace = NormalToWorld(_transform, _normals[i]);
+				//	Get normal in world space
+				Vector3 normalWorldSpace = NormalToWorld(_transform, _normals[i]);
 
 				//	Get destination face
 				CubemapFace cubemapFace;
 				Vector2 xy;
-				GetFace(bindPoseNormalWorldSpace, out cubemapFace, out xy);
+				GetFace(normalWorldSpace, out cubemapFace, out xy);
 
 				Color faceColor;
 				switch (cubemapFace)
 				{
-					case CubemapFace.PositiveX: faceColor = cubemapFrontFaceTex.GetPixelBilinear(xy.x, xy.y); break;
-					case CubemapFace.PositiveY: faceColor = cubemapBackFaceTex.GetPixelBilinear(xy.x, xy.y); break;
-					case CubemapFace.PositiveZ: faceColor = cubemapLeftFaceTex.GetPixelBilinear(xy.x, xy.y); break;
-					case CubemapFace.NegativeX: faceColor = cubemapRightFaceTex.GetPixelBilinear(xy.x, xy.y); break;
-					case CubemapFace.NegativeY: faceColor = cubemapUpFaceTex.GetPixelBilinear(xy.x, xy.y); break;
-					case CubemapFace.NegativeZ: faceColor = cubemapDownFaceTex.GetPixelBilinear(xy.x, xy.y); break;
+					case CubemapFace.PositiveX: faceColor = cubemapPositiveXTex.GetPixelBilinear(xy.x, xy.y); break;
+					case CubemapFace.PositiveY: faceColor = cubemapPositiveYTex.GetPixelBilinear(xy.x, xy.y); break;
+					case CubemapFace.PositiveZ: faceColor = cubemapPositiveZTex.GetPixelBilinear(xy.x, xy.y); break;
+					case CubemapFace.NegativeX: faceColor = cubemapNegativeXTex.GetPixelBilinear(xy.x, xy.y); break;
+					case CubemapFace.NegativeY: faceColor = cubemapNegativeYTex.GetPixelBilinear(xy.x, xy.y); break;
+					case CubemapFace.NegativeZ: faceColor = cubemapNegativeZTex.GetPixelBilinear(xy.x, xy.y); break;
 					default: faceColor = Color.white; break;
 				}
 
@@ -351,12 +350,12 @@ namespace ZennoLors.MeshMaterializer
 			}
 
 			//	Free memory
-			Object.DestroyImmediate(cubemapFrontFaceTex);
-			Object.DestroyImmediate(cubemapBackFaceTex);
-			Object.DestroyImmediate(cubemapLeftFaceTex);
-			Object.DestroyImmediate(cubemapRightFaceTex);
-			Object.DestroyImmediate(cubemapUpFaceTex);
-			Object.DestroyImmediate(cubemapDownFaceTex);
+			Object.DestroyImmediate(cubemapPositiveXTex);
+			Object.DestroyImmediate(cubemapPositiveYTex);
+			Object.DestroyImmediate(cubemapPositiveZTex);
+			Object.DestroyImmediate(cubemapNegativeXTex);
+			Object.DestroyImmediate(cubemapNegativeYTex);
+			Object.DestroyImmediate(cubemapNegativeZTex);
 
 			return newVertexColor;
 		}
@@ -487,6 +486,7 @@ namespace ZennoLors.MeshMaterializer
 				_uv.y = 1.0f - _uv.y;
 			}
 		}
+		//	AMBIENT OCCLUSION
 		private static Color[] GenerateMeshAmbientOcclusion(Mesh _mesh, Transform _transform, MMData_AmbientOcclusion _mmAmbientOcclusion)
 		{
 			float[] aoValues = new float[_mesh.vertexCount];
@@ -598,8 +598,8 @@ namespace ZennoLors.MeshMaterializer
 
 			// A temporary collider on the target object lets Raycast test only this mesh. It is
 			// destroyed after the loop.
-			MeshCollider mc = _transform.gameObject.AddComponent<MeshCollider>();
-			mc.sharedMesh = _mesh;
+			MeshCollider meshCollider = _transform.gameObject.AddComponent<MeshCollider>();
+			meshCollider.sharedMesh = _mesh;
 
 			float[] aoValues = new float[_mesh.vertexCount];
 
@@ -622,9 +622,9 @@ namespace ZennoLors.MeshMaterializer
 					float rotY = Random.Range(0f, 180f) - 90f;
 					float rotZ = Random.Range(0f, 180f) - 90f;
 
-					Vector3 v3 = Quaternion.Euler(rotX, rotY, rotZ) * Vector3.up;
-					Quaternion _q = Quaternion.FromToRotation(Vector3.up, normalWorld);
-					Vector3 rayDir = _q * v3;
+					Vector3 tiltedUp = Quaternion.Euler(rotX, rotY, rotZ) * Vector3.up;
+					Quaternion upToNormal = Quaternion.FromToRotation(Vector3.up, normalWorld);
+					Vector3 rayDir = upToNormal * tiltedUp;
 
 					Vector3 reflectDir = Vector3.Reflect(rayDir, normalWorld);
 		
@@ -634,7 +634,7 @@ namespace ZennoLors.MeshMaterializer
 					// Ray starts 0.1 units back along the normal's reflection so it does not hit
 					// the vertex's own surface at distance zero. The max distance is the range;
 					// hits beyond it would add 0 through the clamp anyway.
-					if (mc.Raycast(new Ray(vertexWorld - (reflectDir * 0.1f), rayDir), out hit, _mmAmbientOcclusion.range))
+					if (meshCollider.Raycast(new Ray(vertexWorld - (reflectDir * 0.1f), rayDir), out hit, _mmAmbientOcclusion.range))
 					{
 						// Hits closer than the minimum range are ignored, so a hit from the
 						// starting surface itself never counts as occlusion.
@@ -651,7 +651,7 @@ namespace ZennoLors.MeshMaterializer
 				aoValues[i] = vertexDistanceValue;
 			}
 
-			Object.DestroyImmediate(mc);
+			Object.DestroyImmediate(meshCollider);
 			// Normals that were generated only for this pass are cleared again, so the mesh keeps
 			// having no normals.
 			if (normalRecalculated) { _mesh.normals = null; }
