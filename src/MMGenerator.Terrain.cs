@@ -17,28 +17,28 @@ namespace ZennoLors.MeshMaterializer
 			
 			// Segments per chunk edge, at least 1. For example, vertexCountHorizontal = 5 gives 4
 			// segments and a row of 7 vertices including the ring.
-			int vertexCountVertical = mmTerrainToMesh.vertexCountVertical - 1;
-			int vertexCountHorizontal = mmTerrainToMesh.vertexCountHorizontal - 1;
+			int segmentsVertical = mmTerrainToMesh.vertexCountVertical - 1;
+			int segmentsHorizontal = mmTerrainToMesh.vertexCountHorizontal - 1;
 			
-			if( vertexCountVertical < 1 )
+			if( segmentsVertical < 1 )
 			{
-				vertexCountVertical = 1;
+				segmentsVertical = 1;
 			}
 			
-			if( vertexCountHorizontal < 1 )
+			if( segmentsHorizontal < 1 )
 			{
-				vertexCountHorizontal = 1;
+				segmentsHorizontal = 1;
 			}
 			
 			int tmCounter = -1;
 			for( int hC = 0; hC < mmTerrainToMesh.chunkCountHorizontal; hC++ )
 			for( int vC = 0; vC < mmTerrainToMesh.chunkCountVertical; vC++ )
 			{
-				float chunkWidht_Normal = terrain.terrainData.size.x / mmTerrainToMesh.chunkCountHorizontal;
-				float chunkStartOffset_Normal = hC * chunkWidht_Normal;
+				float chunkH_Width = terrain.terrainData.size.x / mmTerrainToMesh.chunkCountHorizontal;
+				float chunkH_StartOffset = hC * chunkH_Width;
 				
-				float chunkLength_Normal = terrain.terrainData.size.z / mmTerrainToMesh.chunkCountVertical;
-				float chunkStartOffset_Normal_v = vC * chunkLength_Normal;
+				float chunkV_Length = terrain.terrainData.size.z / mmTerrainToMesh.chunkCountVertical;
+				float chunkV_StartOffset = vC * chunkV_Length;
 				
 				if( callback != null )
 				{
@@ -47,17 +47,17 @@ namespace ZennoLors.MeshMaterializer
 					callback( "Generating chunk [" + (tmCounter + 1) + " of " + terrainMeshes.Length + "]  ", (tmCounter + 1.0f) / (mmTerrainToMesh.chunkCountHorizontal * mmTerrainToMesh.chunkCountVertical ) );
 				}
 				
-				float segmentWidth = chunkWidht_Normal / vertexCountHorizontal;
-				float segmentLength = chunkLength_Normal / vertexCountVertical;
+				float segmentWidth = chunkH_Width / segmentsHorizontal;
+				float segmentLength = chunkV_Length / segmentsVertical;
 					
 				// One extra vertex on every side gives the chunk's edge vertices their
 				// neighbouring faces. Normals and tangents at the seams then match the adjacent
 				// chunk. GenerateTerrainFinalChunks trims this ring afterwards.
-				int vertexV = vertexCountVertical + 1 + 2;
-				int vertexU = vertexCountHorizontal + 1 + 2;
+				int vertexV = segmentsVertical + 1 + 2;
+				int vertexU = segmentsHorizontal + 1 + 2;
 				
 				List<Vector3> vertexList = new List<Vector3>( vertexU * vertexV );
-				List<int> triangleList = new List<int>( (vertexCountVertical + 2) * (vertexCountHorizontal + 2) * 2 * 3 );
+				List<int> triangleList = new List<int>( (segmentsVertical + 2) * (segmentsHorizontal + 2) * 2 * 3 );
 				
 				Vector2[] uvs = new Vector2[vertexU * vertexV];
 				
@@ -70,7 +70,7 @@ namespace ZennoLors.MeshMaterializer
 					{
 						// Subtracting one segment makes u = 0 fall one segment outside the chunk,
 						// on the ring.
-						Vector3 vertex = new Vector3( chunkStartOffset_Normal + u * segmentWidth - segmentWidth, 0, chunkStartOffset_Normal_v + v * segmentLength - segmentLength );
+						Vector3 vertex = new Vector3( chunkH_StartOffset + u * segmentWidth - segmentWidth, 0, chunkV_StartOffset + v * segmentLength - segmentLength );
 						
 						vertex.y = terrain.SampleHeight( terrain.transform.position + vertex );
 						
@@ -86,16 +86,15 @@ namespace ZennoLors.MeshMaterializer
 				
 				int offset = 0;
 				int offset2 = 0;
-				index = -1;
 				
-				for( int v = 0; v < ( vertexCountVertical + 2 ); v++ )
+				for( int v = 0; v < ( segmentsVertical + 2 ); v++ )
 				{
 					offset = v * vertexU;
 					// offset2 is incremented before use, so it is always the row above: (v + 1) *
 					// vertexU.
 					offset2 += vertexU;
 					
-					for( int u = 0; u < ( vertexCountHorizontal + 2 ); u++ )
+					for( int u = 0; u < ( segmentsHorizontal + 2 ); u++ )
 					{
 						triangleList.Add( offset + u );
 						triangleList.Add( offset2 + u );
@@ -104,8 +103,6 @@ namespace ZennoLors.MeshMaterializer
 						triangleList.Add( offset + u + 1 );
 						triangleList.Add( offset + u );
 						triangleList.Add( offset2 + u + 1 );
-						
-						index += 6;
 					}
 				}
 				
@@ -197,7 +194,7 @@ namespace ZennoLors.MeshMaterializer
 				Color[] tc_Color = new Color[vertexU * vertexV];
 				// This array has zero length without a lightmap. It is only indexed when
 				// mmLightmap.isEnabled is true.
-				Color[] vertexColor = new Color[mmLightmap.isEnabled ? vertexU * vertexV : 0];
+				Color[] lmColor = new Color[mmLightmap.isEnabled ? vertexU * vertexV : 0];
 				
 				Color[] ilColor = null;
 				
@@ -344,7 +341,7 @@ namespace ZennoLors.MeshMaterializer
 					for( int i = 0; i < _orgMesh.vertexCount; i++ )
 					{
 						Color lightmapTex = lightMapTexture.GetPixelBilinear( uvs[i].x, uvs[i].y );
-						vertexColor[i] = DecodeLightmap( lightmapTex );
+						lmColor[i] = DecodeLightmap( lightmapTex );
 					}
 				}
 				
@@ -529,9 +526,9 @@ namespace ZennoLors.MeshMaterializer
 							{
 								case MMData_Lightmap.SAMPLING_TYPE.Smooth:
 									
-									c1 = vertexColor[t1];
-									c2 = vertexColor[t2];
-									c3 = vertexColor[t3];
+									c1 = lmColor[t1];
+									c2 = lmColor[t2];
+									c3 = lmColor[t3];
 								break;
 								
 								case MMData_Lightmap.SAMPLING_TYPE.FlatHard:
@@ -544,7 +541,7 @@ namespace ZennoLors.MeshMaterializer
 								
 								case MMData_Lightmap.SAMPLING_TYPE.FlatSmooth:
 									
-									Color c4Smooth = (vertexColor[t1] + vertexColor[t2] + vertexColor[t3]) / 3.0f;
+									Color c4Smooth = (lmColor[t1] + lmColor[t2] + lmColor[t3]) / 3.0f;
 									
 									c3 = c4Smooth;
 									c2 = c4Smooth;
@@ -553,7 +550,7 @@ namespace ZennoLors.MeshMaterializer
 								
 								case MMData_Lightmap.SAMPLING_TYPE.FlatSmoother:
 									
-									Color c4Smoother = (vertexColor[t1] + vertexColor[t2] + vertexColor[t3] + lmColorHardFlat[i/3]) / 4.0f;
+									Color c4Smoother = (lmColor[t1] + lmColor[t2] + lmColor[t3] + lmColorHardFlat[i/3]) / 4.0f;
 									
 									c3 = c4Smoother;
 									c2 = c4Smoother;
@@ -566,7 +563,7 @@ namespace ZennoLors.MeshMaterializer
 							lmColorFlat[++index] = c3;
 						}
 						
-						vertexColor = lmColorFlat;
+						lmColor = lmColorFlat;
 					}
 				#endregion
 				
@@ -689,9 +686,9 @@ namespace ZennoLors.MeshMaterializer
 						Color tColor = mmTerrainTexture.isEnabled ? tc_Color[i] : Color.white;
 						Color aoC = mmAmbientOcclusion.isEnabled ? aoColor[i] : Color.white;
 						Color ilC = mmIndirectLighting.isEnabled ? ilColor[i] : Color.white;
-						Color vertexColorBaked = mmLightmap.isEnabled ? vertexColor[i] : Color.white;
+						Color lmC = mmLightmap.isEnabled ? lmColor[i] : Color.white;
 						
-						cResult[i] = GetShaderColor( ref tColor, ref vertexColorBaked, ref ilC, ref aoC );
+						cResult[i] = GetShaderColor( ref tColor, ref lmC, ref ilC, ref aoC );
 					}
 				}
 				
@@ -723,7 +720,7 @@ namespace ZennoLors.MeshMaterializer
 			List<int> triangles = new List<int>( _orgMesh.triangles );
 			List<Vector3> vertices = new List<Vector3>( _orgMesh.vertices );
 
-		#region Remove Towed Hole
+		#region Remove Border Ring
 		
 			int[] removeVertices = null;
 			int[] removeTriangles = null;
@@ -893,15 +890,15 @@ namespace ZennoLors.MeshMaterializer
 						//remove overhead vertex
 						triangles[++resolutionHCounter] -= vOffsetLeftPart;
 						
-						int rot = triangles[resolutionHCounter];
+						int firstCorner = triangles[resolutionHCounter];
 						
-						triangles[++resolutionHCounter] = rot + mmTerrainToMesh.vertexCountHorizontal; 					//1
-						triangles[++resolutionHCounter] = rot + mmTerrainToMesh.vertexCountHorizontal + 1; 				//2
-						triangles[++resolutionHCounter] = rot + 1; 														//3
+						triangles[++resolutionHCounter] = firstCorner + mmTerrainToMesh.vertexCountHorizontal; 					//1
+						triangles[++resolutionHCounter] = firstCorner + mmTerrainToMesh.vertexCountHorizontal + 1; 				//2
+						triangles[++resolutionHCounter] = firstCorner + 1; 														//3
 						
 						//triangle 2
-						triangles[++resolutionHCounter] = rot;
-						triangles[++resolutionHCounter] = rot  + mmTerrainToMesh.vertexCountHorizontal + 1; 			//2
+						triangles[++resolutionHCounter] = firstCorner;
+						triangles[++resolutionHCounter] = firstCorner  + mmTerrainToMesh.vertexCountHorizontal + 1; 			//2
 						
 					}
 					
