@@ -477,12 +477,11 @@ namespace ZennoLors.MeshMaterializer
 
 
 							//ALPHA
-							float alpha;
 							switch (mmMeshMainTexture.alpha)
 							{
 								// One and Zero set the same alpha on all three corners.
-								case MMData_MeshTextureAndColor.ALPHA.One: c3.a = alpha = 1; c2.a = alpha = alpha; c1.a = alpha; break;
-								case MMData_MeshTextureAndColor.ALPHA.Zero: c3.a = alpha = 0; c2.a = alpha = alpha; c1.a = alpha; break;
+								case MMData_MeshTextureAndColor.ALPHA.One: c1.a = c2.a = c3.a = 1; break;
+								case MMData_MeshTextureAndColor.ALPHA.Zero: c1.a = c2.a = c3.a = 0; break;
 
 								case MMData_MeshTextureAndColor.ALPHA.MainTextureAlpha: c1.a = mainAlpha_1; c2.a = mainAlpha_2; c3.a = mainAlpha_3; break;
 								case MMData_MeshTextureAndColor.ALPHA.MainTextureAlphaInvert: c1.a = 1 - mainAlpha_1; c2.a = 1 - mainAlpha_2; c3.a = 1 - mainAlpha_3; break;
@@ -528,7 +527,7 @@ namespace ZennoLors.MeshMaterializer
 						//------------------------------------------
 						//START: LIGHTMAP -> SAMPLE
 						//------------------------------------------
-						Color l1 = Color.white, l2 = Color.white, l3 = Color.red;
+						Color l1, l2, l3;
 
 						// The lightmap scale-offset holds scale in x,y and offset in z,w. Example:
 						// (0.5,0.5,0.25,0) maps uv (1,1) to (0.75,0.5).
@@ -757,10 +756,10 @@ namespace ZennoLors.MeshMaterializer
 			List<Color> colors = new List<Color>();
 			List<BoneWeight> boneWeights = new List<BoneWeight>();
 
-			bool UVis2 = true;
-			bool UVis3 = true;
-			bool UVis4 = true;
-			bool UVis5 = true;
+			bool isUV = true;
+			bool isUV1 = true;
+			bool isUV2 = true;
+			bool isUV3 = true;
 
 			bool isNormals = true;
 			bool isTangents = true;
@@ -769,10 +768,10 @@ namespace ZennoLors.MeshMaterializer
 
 			// A channel is copied only when its length matches vertexCount. Otherwise it is left
 			// out of the new mesh.
-			if (_mesh.uv == null || _mesh.uv.Length != _mesh.vertexCount) UVis2 = false;
-			if (_mesh.uv2 == null || _mesh.uv2.Length != _mesh.vertexCount) UVis3 = false;
-			if (_mesh.uv3 == null || _mesh.uv3.Length != _mesh.vertexCount) UVis4 = false;
-			if (_mesh.uv4 == null || _mesh.uv4.Length != _mesh.vertexCount) UVis5 = false;
+			if (_mesh.uv == null || _mesh.uv.Length != _mesh.vertexCount) isUV = false;
+			if (_mesh.uv2 == null || _mesh.uv2.Length != _mesh.vertexCount) isUV1 = false;
+			if (_mesh.uv3 == null || _mesh.uv3.Length != _mesh.vertexCount) isUV2 = false;
+			if (_mesh.uv4 == null || _mesh.uv4.Length != _mesh.vertexCount) isUV3 = false;
 
 			if (_mesh.normals == null || _mesh.normals.Length != _mesh.vertexCount) isNormals = false;
 			if (_mesh.tangents == null || _mesh.tangents.Length != _mesh.vertexCount) isTangents = false;
@@ -802,25 +801,25 @@ namespace ZennoLors.MeshMaterializer
 					vertices.Add(_vertices[idx2]);
 					vertices.Add(_vertices[idx3]);
 
-					if (UVis2)
+					if (isUV)
 					{
 						uv.Add(_uv[idx1]);
 						uv.Add(_uv[idx2]);
 						uv.Add(_uv[idx3]);
 					}
-					if (UVis3)
+					if (isUV1)
 					{
 						uv1.Add(_uv1[idx1]);
 						uv1.Add(_uv1[idx2]);
 						uv1.Add(_uv1[idx3]);
 					}
-					if (UVis4)
+					if (isUV2)
 					{
 						uv2.Add(_uv2[idx1]);
 						uv2.Add(_uv2[idx2]);
 						uv2.Add(_uv2[idx3]);
 					}
-					if (UVis5)
+					if (isUV3)
 					{
 						uv3.Add(_uv3[idx1]);
 						uv3.Add(_uv3[idx2]);
@@ -881,10 +880,10 @@ namespace ZennoLors.MeshMaterializer
 				newMesh.SetTriangles(triangles[i].ToArray(), i);
 
 			//SET DATA
-			if (UVis2) newMesh.SetUVs(0, new List<Vector4>(uv));
-			if (UVis3) newMesh.SetUVs(1, new List<Vector4>(uv1));
-			if (UVis4) newMesh.SetUVs(2, new List<Vector4>(uv2));
-			if (UVis5) newMesh.SetUVs(3, new List<Vector4>(uv3));
+			if (isUV) newMesh.SetUVs(0, uv);
+			if (isUV1) newMesh.SetUVs(1, uv1);
+			if (isUV2) newMesh.SetUVs(2, uv2);
+			if (isUV3) newMesh.SetUVs(3, uv3);
 
 			if (isNormals == true) newMesh.normals = normals.ToArray();
 			if (isTangents == true) newMesh.tangents = tangents.ToArray();
