@@ -444,9 +444,9 @@ namespace ZennoLors.MeshMaterializer
                                     // strongest displace whatever the strength.
                                     float displaceValue = _displaceValues[vertexIndex] / strongestDisplace;
 
-                                    // Channel 0 scales RGB by the displace value. Any other
+                                    // The RGB channel scales RGB by the displace value. The A
                                     // channel scales only alpha.
-                                    if ((int)mmMeshDisplace.saveChannel == 0)
+                                    if (mmMeshDisplace.saveChannel == MMData_MeshDisplace.SAVE_CHANNEL.RGB)
                                     {
                                         // Displace multiplies the colour already computed, so it
                                         // can only darken a vertex or lower its alpha.

@@ -1050,7 +1050,7 @@ namespace ZennoLors.MeshMaterializer
 							else if(IsTextureReadable(mmIndirectLighting.cubeMap))
 							{
 								//readable check
-								try	{	Color[] colors = mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);	}
+								try	{	mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);	}
 								catch 
 								{
 									buildInfo.Add(MMGenerator.CONVERTION_INFO.Cubemap_Is_Not_Readable);
@@ -1826,7 +1826,7 @@ namespace ZennoLors.MeshMaterializer
 					else
 					{
 						//readable check
-						try	{	Color[] colors = mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);	}
+						try	{	mmIndirectLighting.cubeMap.GetPixels(CubemapFace.NegativeX);	}
 						catch
 						{
 							buildInfo.Add(CONVERTION_INFO.Cubemap_Is_Not_Readable);
