@@ -108,15 +108,15 @@ namespace ZennoLors.MeshMaterializer.ColorAdjustment
             Color colorSubInMin = _srcColor - _inputMin;
             Color clampColor = new Color(Mathf.Max(colorSubInMin.r, 0f), Mathf.Max(colorSubInMin.g, 0), Mathf.Max(colorSubInMin.b, 0), 1f);
 
-            Color inMinSubInMax = _inputMax - _inputMin;
-            Color level = new Color(clampColor.r / inMinSubInMax.r, clampColor.g / inMinSubInMax.g, clampColor.b / inMinSubInMax.b, 1f);
+            Color inMaxSubInMin = _inputMax - _inputMin;
+            Color level = new Color(clampColor.r / inMaxSubInMin.r, clampColor.g / inMaxSubInMin.g, clampColor.b / inMaxSubInMin.b, 1f);
             // The value was clamped at 0 above and is clamped at 1 here, so Pow always gets a base
             // in 0..1.
-            Color outputMin = new Color(Mathf.Min(level.r, 1f), Mathf.Min(level.g, 1f), Mathf.Min(level.b, 1f), 1f);
+            Color clampedLevel = new Color(Mathf.Min(level.r, 1f), Mathf.Min(level.g, 1f), Mathf.Min(level.b, 1f), 1f);
 
 
             Color gammaInv = new Color(1f / _inputGamma.r, 1f / _inputGamma.g, 1f / _inputGamma.b, 1f);
-            Color gammaColor = new Color(Mathf.Pow(outputMin.r, gammaInv.r), Mathf.Pow(outputMin.g, gammaInv.g), Mathf.Pow(outputMin.b, gammaInv.b), 1f);
+            Color gammaColor = new Color(Mathf.Pow(clampedLevel.r, gammaInv.r), Mathf.Pow(clampedLevel.g, gammaInv.g), Mathf.Pow(clampedLevel.b, gammaInv.b), 1f);
             return new Color(Mathf.Lerp(_outputMin.r, _outputMax.r, gammaColor.r), Mathf.Lerp(_outputMin.g, _outputMax.g, gammaColor.g), Mathf.Lerp(_outputMin.b, _outputMax.b, gammaColor.b), _srcColor.a);
         }
         #endregion
@@ -166,7 +166,7 @@ namespace ZennoLors.MeshMaterializer.ColorAdjustment
                 case CAData_ColorOverlay.BLEND_MODE.Divide: outputColor = Saturate(Divide(_backgroundColor, _activeColor)); break;
                 // A mode not listed returns the background unchanged and skips the intensity
                 // blend.
-                default: return outputColor = _backgroundColor;
+                default: return _backgroundColor;
             }
 
             // The result always keeps the background's alpha. Intensity is clamped to 0..1: 0
