@@ -585,7 +585,7 @@ namespace ZennoLors.MeshMaterializer
     /// </summary>
     class PerSubMeshData
     {
-        //VERTEX COLOR
+        //TINT COLOR
         public bool tintColor;
 
         //TEXTURE 1

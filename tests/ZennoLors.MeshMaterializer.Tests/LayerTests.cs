@@ -7,7 +7,7 @@ using Surface = ZennoLors.MeshMaterializer.MMData_SurfaceInfo.SURFACE_TYPE;
 
 namespace ZennoLors.MeshMaterializer.Tests
 {
-	/// <summary>Issue 3: lightmap, indirect light, raycast AO and displacement baked through GenerateMesh.</summary>
+	/// <summary>Lightmap, indirect light, raycast AO and displacement baked through GenerateMesh.</summary>
 	public class LayerTests
 	{
 		static readonly Color Tint = new Color(0.8f, 0.6f, 1f, 1f);
