@@ -355,7 +355,6 @@ namespace ZennoLors.MeshMaterializer
 					// The triangles and UVs are read before CopyMeshAsFlat replaces _orgMesh. All
 					// the flat colour arrays are built against the welded mesh.
 					int[] tris = _orgMesh.triangles;
-					Vector2[] uvv = _orgMesh.uv;
 					
 					if( mmTerrainTexture.isEnabled )
 					{
@@ -375,7 +374,7 @@ namespace ZennoLors.MeshMaterializer
 								int t2 = tris[i + 1];
 								int t3 = tris[i + 2];
 								
-								Vector2 uv = (uvv[t1] * 0.999f + uvv[t2] * 0.999f  + uvv[t3] * 0.999f);
+								Vector2 uv = (uvs[t1] * 0.999f + uvs[t2] * 0.999f  + uvs[t3] * 0.999f);
 								uv /= 3.0f;
 								
 								
@@ -502,7 +501,7 @@ namespace ZennoLors.MeshMaterializer
 								int t2 = tris[i + 1];
 								int t3 = tris[i + 2];
 								
-								Color c = lightMapTexture.GetPixelBilinear( (uvv[t1].x + uvv[t2].x + uvv[t3].x) / 3, (uvv[t1].y + uvv[t2].y + uvv[t3].y) / 3);
+								Color c = lightMapTexture.GetPixelBilinear( (uvs[t1].x + uvs[t2].x + uvs[t3].x) / 3, (uvs[t1].y + uvs[t2].y + uvs[t3].y) / 3);
 								lmColorHardFlat[++index] = DecodeLightmap( c );
 							}
 						}
