@@ -32,7 +32,7 @@ namespace ZennoLors.MeshMaterializer
 				// Displacement, indirect light and ambient occlusion are computed on a copy with
 				// the original shared vertices. Their per-vertex results are then spread to
 				// triangle corners before the flat conversion below.
-				mesh = CopyMeshAsOrigianl(ref _originalMesh);
+				mesh = CopyMeshAsOriginal(ref _originalMesh);
 
 				//rest of the steps check if mesh is usable before mesh type conversion from Original to Flat because conversion cannot be used in some stpes and original mesh will be needed
 			}
@@ -382,7 +382,7 @@ namespace ZennoLors.MeshMaterializer
 
 							//--SECOND TEX
 							Color t2_1 = Color.clear, t2_2 = Color.clear, t2_3 = Color.clear;
-							float seconAlpha_1 = 0, seconAlpha_2 = 0, seconAlpha_3 = 0;
+							float secondAlpha_1 = 0, secondAlpha_2 = 0, secondAlpha_3 = 0;
 
 
 							if (!string.IsNullOrEmpty(mmMeshMainTexture.texture_2_Name) && perSubMeshData[subMesh].secondTexture == true)
@@ -393,7 +393,7 @@ namespace ZennoLors.MeshMaterializer
 
 								GetSampledTexture((int)mmMeshMainTexture.samplingType, secondTextures[secondTexturesIDs[subMesh]], mt_uv1, mt_uv2, mt_uv3, out t2_1, out t2_2, out t2_3);
 
-								seconAlpha_1 = t2_1.a; seconAlpha_2 = t2_2.a; seconAlpha_3 = t2_3.a;
+								secondAlpha_1 = t2_1.a; secondAlpha_2 = t2_2.a; secondAlpha_3 = t2_3.a;
 
 
 								//blend
@@ -443,16 +443,16 @@ namespace ZennoLors.MeshMaterializer
 										break;
 
 									case MMData_MeshTextureAndColor.BLEND_TYPE.SecondTextureAlpha:
-										c1 = Color.Lerp(c1, t2_1, seconAlpha_1);
-										c2 = Color.Lerp(c2, t2_2, seconAlpha_2);
-										c3 = Color.Lerp(c3, t2_3, seconAlpha_3);
+										c1 = Color.Lerp(c1, t2_1, secondAlpha_1);
+										c2 = Color.Lerp(c2, t2_2, secondAlpha_2);
+										c3 = Color.Lerp(c3, t2_3, secondAlpha_3);
 
 										break;
 
 									case MMData_MeshTextureAndColor.BLEND_TYPE.SecondTextureAlphaInvert:
-										c1 = Color.Lerp(t2_1, c1, seconAlpha_1);
-										c2 = Color.Lerp(t2_2, c2, seconAlpha_2);
-										c3 = Color.Lerp(t2_3, c3, seconAlpha_3);
+										c1 = Color.Lerp(t2_1, c1, secondAlpha_1);
+										c2 = Color.Lerp(t2_2, c2, secondAlpha_2);
+										c3 = Color.Lerp(t2_3, c3, secondAlpha_3);
 
 										break;
 
@@ -489,17 +489,17 @@ namespace ZennoLors.MeshMaterializer
 								// Without a second texture, the second-alpha modes give 0,
 								// BlendAdd adds 0 and BlendMultiply multiplies by 1. BlendDecal
 								// then keeps the alpha left by the colour blend.
-								case MMData_MeshTextureAndColor.ALPHA.SeconTextureAlpha: c1.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_1 : 0; c2.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_2 : 0; c3.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_3 : 0; break;
-								case MMData_MeshTextureAndColor.ALPHA.SeconTextureAlphaInvert: c1.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? 1 - seconAlpha_1 : 0; c2.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? 1 - seconAlpha_2 : 0; c3.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? 1 - seconAlpha_3 : 0; break;
+								case MMData_MeshTextureAndColor.ALPHA.SeconTextureAlpha: c1.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_1 : 0; c2.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_2 : 0; c3.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_3 : 0; break;
+								case MMData_MeshTextureAndColor.ALPHA.SeconTextureAlphaInvert: c1.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? 1 - secondAlpha_1 : 0; c2.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? 1 - secondAlpha_2 : 0; c3.a = useSecondAlpha && perSubMeshData[subMesh].secondTexture ? 1 - secondAlpha_3 : 0; break;
 
-								case MMData_MeshTextureAndColor.ALPHA.BlendAdd: c1.a += useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_1 : 0; c2.a += useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_2 : 0; c3.a += useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_3 : 0; break;
-								case MMData_MeshTextureAndColor.ALPHA.BlendMultiply: c1.a *= useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_1 : 1; c2.a *= useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_2 : 1; c3.a *= useSecondAlpha && perSubMeshData[subMesh].secondTexture ? seconAlpha_3 : 1; break;
+								case MMData_MeshTextureAndColor.ALPHA.BlendAdd: c1.a += useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_1 : 0; c2.a += useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_2 : 0; c3.a += useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_3 : 0; break;
+								case MMData_MeshTextureAndColor.ALPHA.BlendMultiply: c1.a *= useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_1 : 1; c2.a *= useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_2 : 1; c3.a *= useSecondAlpha && perSubMeshData[subMesh].secondTexture ? secondAlpha_3 : 1; break;
 								case MMData_MeshTextureAndColor.ALPHA.BlendDecal:
 									if (useSecondAlpha && perSubMeshData[subMesh].secondTexture)
 									{
-										c1.a = Mathf.Lerp(mainAlpha_1, seconAlpha_1, seconAlpha_1);
-										c2.a = Mathf.Lerp(mainAlpha_2, seconAlpha_2, seconAlpha_2);
-										c3.a = Mathf.Lerp(mainAlpha_3, seconAlpha_3, seconAlpha_3);
+										c1.a = Mathf.Lerp(mainAlpha_1, secondAlpha_1, secondAlpha_1);
+										c2.a = Mathf.Lerp(mainAlpha_2, secondAlpha_2, secondAlpha_2);
+										c3.a = Mathf.Lerp(mainAlpha_3, secondAlpha_3, secondAlpha_3);
 									}
 									break;
 
@@ -702,7 +702,7 @@ namespace ZennoLors.MeshMaterializer
 
 
 		//copy mesh keeping its original shading
-		static Mesh CopyMeshAsOrigianl(ref Mesh _origMesh)
+		static Mesh CopyMeshAsOriginal(ref Mesh _origMesh)
 		{
 			// A separate instance is edited, and the source name is kept.
 			Mesh mesh = UnityEngine.Object.Instantiate(_origMesh);

@@ -157,7 +157,7 @@ namespace ZennoLors.MeshMaterializer
             return _texture != null && _texture.isReadable;
         }
 
-        private static bool TextureCanBeBacked(Texture2D _texture, Mesh _mesh)
+        private static bool TextureCanBeBaked(Texture2D _texture, Mesh _mesh)
         {
             // The dirt texture is read with the first UV set, so it needs one uv per vertex.
             if (IsTextureReadable(_texture) == false) return false;
@@ -564,7 +564,7 @@ namespace ZennoLors.MeshMaterializer
 
             //ambient occlusion
             aoDirtTextureCanBeBaked = false;
-            terrainAmbientOcclussionTexture = null;
+            terrainAmbientOcclusionTexture = null;
 
             //terrain
             splatmaps = null;

@@ -122,27 +122,27 @@ namespace ZennoLors.MeshMaterializer
 			_mesh.RecalculateBounds();
 		}
 
-		private static void GenerateNormals(Vector3[] _vertices, int[] _trinagles, out Vector3[] _normals)
+		private static void GenerateNormals(Vector3[] _vertices, int[] _triangles, out Vector3[] _normals)
 		{
 			_normals = new Vector3[_vertices.Length];
 
 			List<List<Vector3>> normalsCalcTemp = new List<List<Vector3>>();
 			for(int i = 0; i < _vertices.Length; i++) { normalsCalcTemp.Add(new List<Vector3>()); }
 
-			for(int i = 0; i < _trinagles.Length; i += 3)
+			for(int i = 0; i < _triangles.Length; i += 3)
 			{
-				Vector3 v1 = _vertices[_trinagles[i]];
-				Vector3 v2 = _vertices[_trinagles[i + 1]];
-				Vector3 v3 = _vertices[_trinagles[i + 2]];
+				Vector3 v1 = _vertices[_triangles[i]];
+				Vector3 v2 = _vertices[_triangles[i + 1]];
+				Vector3 v3 = _vertices[_triangles[i + 2]];
 
 				Vector3 e1 = v2 - v1;
 				Vector3 e2 = v3 - v1;
 				Vector3 polyNormal = Vector3.Cross(e1, e2);
 				polyNormal.Normalize();
 
-				normalsCalcTemp[_trinagles[i + 0]].Add(polyNormal);
-				normalsCalcTemp[_trinagles[i + 1]].Add(polyNormal);
-				normalsCalcTemp[_trinagles[i + 2]].Add(polyNormal);
+				normalsCalcTemp[_triangles[i + 0]].Add(polyNormal);
+				normalsCalcTemp[_triangles[i + 1]].Add(polyNormal);
+				normalsCalcTemp[_triangles[i + 2]].Add(polyNormal);
 			}
 
 
@@ -498,7 +498,7 @@ namespace ZennoLors.MeshMaterializer
 			{
 				// Reads the dirt flag before the null check below, so a null settings object
 				// throws here.
-				useDirtTexture = TextureCanBeBacked(_mmAmbientOcclusion.dirtTexture, _mesh);
+				useDirtTexture = TextureCanBeBaked(_mmAmbientOcclusion.dirtTexture, _mesh);
 			}
 
 			if (_mmAmbientOcclusion == null || _mmAmbientOcclusion.isEnabled == false)

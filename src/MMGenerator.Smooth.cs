@@ -13,7 +13,7 @@ namespace ZennoLors.MeshMaterializer
         {
             // The working copy is what gets modified, so changes here never touch the source mesh
             // passed in.
-            Mesh meshNew = CopyMeshAsOrigianl (ref _originalMesh);
+            Mesh meshNew = CopyMeshAsOriginal (ref _originalMesh);
             meshNew.name = CorrectName(_originalMesh.name);
 
 
@@ -243,7 +243,7 @@ namespace ZennoLors.MeshMaterializer
                     // layer then leaves the result unchanged.
                     Color lightMapColor = Color.white;
                     Color indirectLightingColor = Color.white;
-                    Color ambientOceclusionColor = Color.white;
+                    Color ambientOcclusionColor = Color.white;
 
                     #region Mesh Main Textures
                     if (mmMeshMainTexture.isEnabled)
@@ -406,14 +406,14 @@ namespace ZennoLors.MeshMaterializer
                     #region Process Ambient Occlusion
                     if (mmAmbientOcclusion.isEnabled)
                     {
-                        ambientOceclusionColor = _colorsAmbientOcclusion[vertexIndex];
+                        ambientOcclusionColor = _colorsAmbientOcclusion[vertexIndex];
                     }
                     #endregion
 
 
 
                     /// Set value
-                    _colors[vertexIndex] = GetShaderColor(ref colorTint, ref lightMapColor, ref indirectLightingColor, ref ambientOceclusionColor);
+                    _colors[vertexIndex] = GetShaderColor(ref colorTint, ref lightMapColor, ref indirectLightingColor, ref ambientOcclusionColor);
                 }
             }
 

@@ -227,11 +227,11 @@ namespace ZennoLors.MeshMaterializer
 						
 						if( mmAmbientOcclusion.useBlur )
 						{
-							ao = Mathf.Pow( terrainAmbientOcclussionTexture.GetPixelBilinear( uvs[i].x, uvs[i].y ).r, mmAmbientOcclusion.power );
+							ao = Mathf.Pow( terrainAmbientOcclusionTexture.GetPixelBilinear( uvs[i].x, uvs[i].y ).r, mmAmbientOcclusion.power );
 						}
 						else
 						{
-							ao = Mathf.Pow( terrainAmbientOcclussionTexture.GetPixel( (int)(uvs[i].x * terrainAmbientOcclussionTexture.width), (int)(uvs[i].y * terrainAmbientOcclussionTexture.height) ).r, mmAmbientOcclusion.power );
+							ao = Mathf.Pow( terrainAmbientOcclusionTexture.GetPixel( (int)(uvs[i].x * terrainAmbientOcclusionTexture.width), (int)(uvs[i].y * terrainAmbientOcclusionTexture.height) ).r, mmAmbientOcclusion.power );
 						}
 
 						

@@ -59,7 +59,7 @@ namespace ZennoLors.MeshMaterializer
 
 		//ambient occlusion
 		private static bool aoDirtTextureCanBeBaked;
-		private static Texture2D terrainAmbientOcclussionTexture;
+		private static Texture2D terrainAmbientOcclusionTexture;
 
 		//terrain
 		private static Texture2D[] splatmaps;
@@ -1868,7 +1868,7 @@ namespace ZennoLors.MeshMaterializer
 
 					// The occlusion of the whole terrain is computed once here. The chunks then
 					// read it by uv in GenerateTerrainFinalChunks.
-					terrainAmbientOcclussionTexture = GenerateTerrainAmbientOcclusionTexture();
+					terrainAmbientOcclusionTexture = GenerateTerrainAmbientOcclusionTexture();
 				}
 
 
